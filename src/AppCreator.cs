@@ -19,7 +19,6 @@ using System.Windows.Resources;
 
 using Microsoft.Phone.Controls;
 
-using Draravik;
 using CyreZo.Pages;
 
 namespace CyreZo

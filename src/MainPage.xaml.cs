@@ -756,7 +756,7 @@ namespace CyreZo
                 ApplicationBar.Buttons.Add(shareButton);
         }
 
-        public void RunBrowserCommand(string[] commandWithArgs)
+        public void RunBrowserCommand(params string[] commandWithArgs)
         {
             string commandStr = "";
             foreach (string arg in commandWithArgs)

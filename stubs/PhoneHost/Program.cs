@@ -1,0 +1,232 @@
+/*
+ * The start: does the phone's part of running the app and no more. It loads the app, creates its
+ * App, raises Launching, navigates the root frame to the manifest's DefaultTask page and runs the
+ * UI loop, reading commands a line at a time from the file named on the command line (else from
+ * standard input):
+ *   notify TEXT   the main page's script calls window.external.notify(TEXT)
+ *   tap X         a tap on the element named X, else showing the text X, else the app bar button X
+ *   select X      the panorama or pivot moves to its item with header X
+ *   back          the hardware Back key
+ *   wait MS       MS milliseconds pass on the UI loop
+ *   screen        prints the tree under RootVisual
+ *   #...          a comment
+ * Options: --fresh starts as a new install; --query 'a=1&b=2' adds a query to the start page's Uri.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Threading;
+using System.Xml.Linq;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+
+namespace PhoneHost
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string file = null;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--query")
+                {
+                    i++;
+                }
+                else if (!args[i].StartsWith("--"))
+                {
+                    file = args[i];
+                }
+            }
+            TextReader input = file != null ? new StreamReader(file) : Console.In;
+            return Phone.Run(args, input, Console.Out);
+        }
+    }
+
+    public static class Phone
+    {
+        static UILoop _loop;
+
+        /// <summary>
+        /// Runs the app as the phone would, driven by the lines of input; writes what the phone
+        /// shows to output. Returns the exit code.
+        /// </summary>
+        public static int Run(string[] args, TextReader input, TextWriter output)
+        {
+            PhoneLog.Writer = output;
+            int query = Array.IndexOf(args, "--query");
+            if (args.Contains("--fresh"))
+            {
+                IsolatedStorageFile.GetUserStoreForApplication().Remove();
+            }
+
+            _loop = UILoop.Start();
+            Assembly app = Assembly.Load("CyreZo");
+            Activator.CreateInstance(app.GetTypes().First(t => typeof(Application).IsAssignableFrom(t)));
+            PhoneApplicationService.Current.RaiseLaunching();
+
+            XElement manifest = XElement.Load(Path.Combine(AppContext.BaseDirectory, "Properties", "WMAppManifest.xml"));
+            string page = manifest.Descendants("DefaultTask").First().Attribute("NavigationPage").Value;
+            string uri = "/" + page + (query >= 0 ? "?" + args[query + 1] : "");
+            PhoneApplicationFrame.Current.Navigate(new Uri(uri, UriKind.Relative));
+            _loop.RunPending();
+
+            string line;
+            while (!_loop.Ended && (line = input.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                {
+                    continue;
+                }
+                int space = line.IndexOf(' ');
+                string verb = space < 0 ? line : line.Substring(0, space);
+                string arg = space < 0 ? "" : line.Substring(space + 1);
+                Execute(verb, arg, output);
+                _loop.RunPending();
+            }
+            if (!_loop.Ended)
+            {
+                _loop.RunFor(TimeSpan.FromSeconds(2));
+            }
+            if (_loop.EndedBy != null)
+            {
+                output.WriteLine("App ended: " + _loop.EndedBy.GetType().Name + ": " + _loop.EndedBy.Message);
+            }
+            output.Flush();
+            return 0;
+        }
+
+        static void Execute(string verb, string arg, TextWriter output)
+        {
+            switch (verb)
+            {
+                case "notify":
+                    Find<WebBrowser>(w => w.Name == "web_appbase").RaiseScriptNotify(arg);
+                    break;
+                case "tap":
+                    Tap(arg, output);
+                    break;
+                case "select":
+                    if (!Elements().OfType<Panorama>().Any(p => p.SelectHeader(arg)) && !Elements().OfType<Pivot>().Any(p => p.SelectHeader(arg)))
+                    {
+                        output.WriteLine("No item " + arg);
+                    }
+                    break;
+                case "back":
+                    if (PhoneApplicationFrame.Current.PressBack())
+                    {
+                        _loop.End(null);
+                    }
+                    break;
+                case "wait":
+                    _loop.RunFor(TimeSpan.FromMilliseconds(int.Parse(arg)));
+                    break;
+                case "screen":
+                    Print(Application.Current.RootVisual, 0, output);
+                    break;
+                default:
+                    output.WriteLine("Unknown command " + verb);
+                    break;
+            }
+        }
+
+        static void Tap(string target, TextWriter output)
+        {
+            UIElement element = Find<FrameworkElement>(e => e.Name == target) ?? Find<FrameworkElement>(e => Text(e) == target);
+            if (element != null)
+            {
+                TouchInput.Tap(element);
+                return;
+            }
+            PhoneApplicationPage page = PhoneApplicationFrame.Current.Content as PhoneApplicationPage;
+            if (page != null && page.ApplicationBar != null)
+            {
+                foreach (ApplicationBarIconButton button in page.ApplicationBar.Buttons)
+                {
+                    if (button.Text == target)
+                    {
+                        button.PerformClick();
+                        return;
+                    }
+                }
+            }
+            output.WriteLine("Nothing to tap: " + target);
+        }
+
+        static T Find<T>(Func<T, bool> match) where T : class
+        {
+            return Elements().OfType<T>().FirstOrDefault(match);
+        }
+
+        static IEnumerable<DependencyObject> Elements()
+        {
+            List<DependencyObject> all = new List<DependencyObject>();
+            if (Application.Current.RootVisual != null)
+            {
+                Collect(Application.Current.RootVisual, all);
+            }
+            return all;
+        }
+
+        static void Collect(DependencyObject element, List<DependencyObject> all)
+        {
+            all.Add(element);
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                Collect(VisualTreeHelper.GetChild(element, i), all);
+            }
+        }
+
+        // The text an element shows: its Text, or a Content or Header that is not an element.
+        static string Text(DependencyObject element)
+        {
+            foreach (string name in new[] { "Text", "Content", "Header" })
+            {
+                PropertyInfo property = element.GetType().GetProperty(name);
+                object value = property != null ? property.GetValue(element, null) : null;
+                if (value != null && !(value is UIElement))
+                {
+                    return value.ToString();
+                }
+            }
+            return null;
+        }
+
+        static void Print(DependencyObject element, int depth, TextWriter output)
+        {
+            if (element == null)
+            {
+                return;
+            }
+            string line = new string(' ', depth * 2) + element.GetType().Name;
+            FrameworkElement fe = element as FrameworkElement;
+            if (fe != null && !string.IsNullOrEmpty(fe.Name))
+            {
+                line += " Name=" + fe.Name;
+            }
+            string text = Text(element);
+            if (text != null)
+            {
+                line += " \"" + text + "\"";
+            }
+            UIElement ui = element as UIElement;
+            if (ui != null && ui.Visibility == Visibility.Collapsed)
+            {
+                line += " Collapsed";
+            }
+            output.WriteLine(line);
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                Print(VisualTreeHelper.GetChild(element, i), depth + 1, output);
+            }
+        }
+    }
+}

@@ -1,0 +1,150 @@
+/*
+ * Stands in for the Windows Phone platform (the phone SDK): Panorama and Pivot with their items.
+ * Both are items controls with a title and one selected item (the first while none is chosen);
+ * swiping is replaced by SelectHeader, which the host calls. No layout and no animation.
+ */
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Microsoft.Phone.Controls
+{
+    public abstract class PhoneItemsSelector : ItemsControl
+    {
+        object _selected;
+        object _title;
+
+        internal PhoneItemsSelector()
+        {
+        }
+
+        public event SelectionChangedEventHandler SelectionChanged;
+
+        public object Title
+        {
+            get { return _title; }
+            set
+            {
+                if (_title is UIElement)
+                {
+                    DetachChild((UIElement)_title);
+                }
+                _title = value;
+                if (value is UIElement)
+                {
+                    AttachChild((UIElement)value);
+                }
+            }
+        }
+
+        public object SelectedItem
+        {
+            get
+            {
+                if (Items.Count == 0)
+                {
+                    return null;
+                }
+                return Items.Contains(_selected) ? _selected : Items[0];
+            }
+        }
+
+        public int SelectedIndex
+        {
+            get { return Items.IndexOf(SelectedItem); }
+            set { Select(value >= 0 && value < Items.Count ? Items[value] : null); }
+        }
+
+        internal override IEnumerable<UIElement> VisualChildren
+        {
+            get
+            {
+                if (_title is UIElement)
+                {
+                    yield return (UIElement)_title;
+                }
+                foreach (UIElement child in base.VisualChildren)
+                {
+                    yield return child;
+                }
+            }
+        }
+
+        // Selects the item whose header (text or TextBlock text) is header, as a swipe would.
+        internal bool SelectHeader(string header)
+        {
+            foreach (object item in Items)
+            {
+                object h = item is PivotItem ? ((PivotItem)item).Header : item is PanoramaItem ? ((PanoramaItem)item).Header : item;
+                TextBlock text = h as TextBlock;
+                if ((text != null ? text.Text : Convert.ToString(h)) == header)
+                {
+                    Select(item);
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        void Select(object item)
+        {
+            object old = SelectedItem;
+            _selected = item;
+            item = SelectedItem;
+            if (old == item)
+            {
+                return;
+            }
+            if (SelectionChanged != null)
+            {
+                SelectionChangedEventArgs e = new SelectionChangedEventArgs(old == null ? new object[0] : new object[] { old }, item == null ? new object[0] : new object[] { item });
+                e.OriginalSource = this;
+                SelectionChanged(this, e);
+            }
+            OnSelected(item);
+        }
+
+        internal virtual void OnSelected(object item)
+        {
+        }
+    }
+
+    public class Panorama : PhoneItemsSelector
+    {
+    }
+
+    public class PanoramaItem : ContentControl
+    {
+        public object Header { get; set; }
+    }
+
+    public class Pivot : PhoneItemsSelector
+    {
+        // Raised once the newly selected item is shown.
+        public event EventHandler<PivotItemEventArgs> LoadedPivotItem;
+
+        internal override void OnSelected(object item)
+        {
+            if (LoadedPivotItem != null && item is PivotItem)
+            {
+                LoadedPivotItem(this, new PivotItemEventArgs((PivotItem)item));
+            }
+        }
+    }
+
+    public class PivotItem : ContentControl
+    {
+        public object Header { get; set; }
+    }
+
+    public class PivotItemEventArgs : EventArgs
+    {
+        public PivotItemEventArgs(PivotItem item)
+        {
+            Item = item;
+        }
+
+        public PivotItem Item { get; private set; }
+    }
+}

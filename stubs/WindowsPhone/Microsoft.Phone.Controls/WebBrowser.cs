@@ -1,0 +1,108 @@
+/*
+ * Stands in for the Windows Phone platform (the phone SDK): WebBrowser and its event arguments.
+ * Nothing is loaded or run: Navigate logs the address and then, on the UI loop, raises Navigating,
+ * Navigated and LoadCompleted; InvokeScript logs the call and returns null; the host raises
+ * ScriptNotify (window.external.notify) through RaiseScriptNotify.
+ */
+using System;
+using System.ComponentModel;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Navigation;
+using Microsoft.Phone.Tasks;
+
+namespace Microsoft.Phone.Controls
+{
+    public class WebBrowser : Control
+    {
+        public static readonly DependencyProperty IsScriptEnabledProperty =
+            DependencyProperty.Register("IsScriptEnabled", typeof(bool), typeof(WebBrowser), new PropertyMetadata(false));
+
+        public event EventHandler<NavigatingEventArgs> Navigating;
+        public event EventHandler<NavigationEventArgs> Navigated;
+        public event LoadCompletedEventHandler LoadCompleted;
+        public event EventHandler<NotifyEventArgs> ScriptNotify;
+
+        public bool IsScriptEnabled
+        {
+            get { return (bool)GetValue(IsScriptEnabledProperty); }
+            set { SetValue(IsScriptEnabledProperty, value); }
+        }
+
+        public Uri Source { get; private set; }
+
+        public void Navigate(Uri uri)
+        {
+            PhoneLog.WriteLine("Navigate " + Name + " " + PhoneTask.OneLine(uri.OriginalString));
+            Deployment.Current.Dispatcher.BeginInvoke(delegate()
+            {
+                NavigatingEventArgs navigating = new NavigatingEventArgs(uri);
+                if (Navigating != null)
+                {
+                    Navigating(this, navigating);
+                }
+                if (navigating.Cancel)
+                {
+                    return;
+                }
+                Source = uri;
+                NavigationEventArgs e = new NavigationEventArgs(null, uri);
+                if (Navigated != null)
+                {
+                    Navigated(this, e);
+                }
+                if (LoadCompleted != null)
+                {
+                    LoadCompleted(this, e);
+                }
+            });
+        }
+
+        public void NavigateToString(string html)
+        {
+            PhoneLog.WriteLine("NavigateToString " + Name + " " + PhoneTask.OneLine(html.Length > 60 ? html.Substring(0, 60) : html));
+        }
+
+        // Logs fn("a", "b"): each argument quoted, with " and \ escaped by \.
+        public object InvokeScript(string scriptName, params string[] args)
+        {
+            StringBuilder line = new StringBuilder("InvokeScript ").Append(Name).Append(' ').Append(scriptName).Append('(');
+            for (int i = 0; args != null && i < args.Length; i++)
+            {
+                line.Append(i > 0 ? ", \"" : "\"").Append((args[i] ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"")).Append('"');
+            }
+            PhoneLog.WriteLine(PhoneTask.OneLine(line.Append(')').ToString()));
+            return null;
+        }
+
+        // The page's script called window.external.notify(value).
+        internal void RaiseScriptNotify(string value)
+        {
+            if (ScriptNotify != null)
+            {
+                ScriptNotify(this, new NotifyEventArgs(value));
+            }
+        }
+    }
+
+    public class NavigatingEventArgs : CancelEventArgs
+    {
+        internal NavigatingEventArgs(Uri uri)
+        {
+            Uri = uri;
+        }
+
+        public Uri Uri { get; private set; }
+    }
+
+    public class NotifyEventArgs : EventArgs
+    {
+        internal NotifyEventArgs(string value)
+        {
+            Value = value;
+        }
+
+        public string Value { get; private set; }
+    }
+}

@@ -1,0 +1,59 @@
+/*
+ * Stands in for the Windows Phone platform (Silverlight for Windows Phone): the mouse and
+ * manipulation (touch) event arguments and handlers.
+ */
+using System;
+using System.Windows;
+
+namespace System.Windows.Input
+{
+    public class MouseEventArgs : RoutedEventArgs
+    {
+        public bool Handled { get; set; }
+
+        // Where the touch was; there is no layout, so the point is the same for every element.
+        internal Point Position { get; set; }
+
+        public Point GetPosition(UIElement relativeTo)
+        {
+            return Position;
+        }
+    }
+
+    public class MouseButtonEventArgs : MouseEventArgs
+    {
+    }
+
+    public delegate void MouseEventHandler(object sender, MouseEventArgs e);
+
+    public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
+
+    // Translation in pixels; Scale (0,0) means no pinch.
+    public sealed class ManipulationDelta
+    {
+        public Point Translation { get; internal set; }
+        public Point Scale { get; internal set; }
+    }
+
+    public abstract class ManipulationEventArgsBase : RoutedEventArgs
+    {
+        public bool Handled { get; set; }
+        public UIElement ManipulationContainer { get; internal set; }
+        public Point ManipulationOrigin { get; internal set; }
+    }
+
+    public sealed class ManipulationStartedEventArgs : ManipulationEventArgsBase
+    {
+    }
+
+    public sealed class ManipulationDeltaEventArgs : ManipulationEventArgsBase
+    {
+        public ManipulationDelta DeltaManipulation { get; internal set; }
+        public ManipulationDelta CumulativeManipulation { get; internal set; }
+    }
+
+    public sealed class ManipulationCompletedEventArgs : ManipulationEventArgsBase
+    {
+        public ManipulationDelta TotalManipulation { get; internal set; }
+    }
+}
