@@ -1,8 +1,8 @@
 /*
  * Stands in for the Windows Phone platform (Silverlight for Windows Phone): RichTextBox, text with
  * paragraphs and links. Setting Xaml (a Section of Paragraphs) fills Blocks: text becomes Runs,
- * Hyperlink elements Hyperlinks (with TargetName), LineBreak LineBreaks, other inline elements
- * Spans. Looks (colours, fonts, decorations) are not kept.
+ * Hyperlink elements Hyperlinks (with TargetName), other inline elements Spans. Looks (colours,
+ * fonts, decorations) are not kept.
  */
 using System;
 using System.Windows.Documents;
@@ -51,10 +51,6 @@ namespace System.Windows.Controls
                     Run run = new Run();
                     run.Text = e == null ? ((XText)node).Value : e.Value;
                     inlines.Add(run);
-                }
-                else if (name == "LineBreak")
-                {
-                    inlines.Add(new LineBreak());
                 }
                 else
                 {

@@ -1,6 +1,6 @@
 /*
  * Stands in for the Windows Phone platform (Silverlight for Windows Phone): the rich text pieces a
- * RichTextBox holds: blocks (Paragraph) and inlines (Run, Span, LineBreak, Hyperlink), with their
+ * RichTextBox holds: blocks (Paragraph) and inlines (Run, Span, Hyperlink), with their
  * collections. Hyperlink raises Click when the host or a test clicks it.
  */
 using System;
@@ -43,10 +43,6 @@ namespace System.Windows.Documents
     public sealed class Run : Inline
     {
         public string Text { get; set; }
-    }
-
-    public sealed class LineBreak : Inline
-    {
     }
 
     public class Span : Inline

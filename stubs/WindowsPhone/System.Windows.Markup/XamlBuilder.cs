@@ -53,7 +53,8 @@ namespace System.Windows.Markup
 
         internal object Build(XElement e, object target)
         {
-            Type type = target != null ? target.GetType() : ResolveType(e.Name);
+            // Members are those of the type the XAML names, also on a component of a derived type.
+            Type type = ResolveType(e.Name);
             if (type.IsPrimitive || type == typeof(string))
             {
                 return ConvertText(e.Value, type);
@@ -105,7 +106,7 @@ namespace System.Windows.Markup
             else if (content.Count > 0 || text.Length > 0)
             {
                 string name = content.Count == 0 && FindProperty(type, "Text") != null ? "Text" : ContentPropertyOf(type);
-                Fill(obj, null, name, content, text);
+                Fill(obj, type, name, content, text);
             }
             _stack.RemoveAt(_stack.Count - 1);
             return obj;
@@ -122,7 +123,7 @@ namespace System.Windows.Markup
                 }
                 return;
             }
-            PropertyInfo p = owner == null || owner.IsInstanceOfType(obj) ? FindProperty(obj.GetType(), name) : null;
+            PropertyInfo p = owner == null || owner.IsInstanceOfType(obj) ? FindProperty(owner ?? obj.GetType(), name) : null;
             object current = p != null && p.GetGetMethod() != null ? p.GetValue(obj, null) : null;
             if (current is IEnumerable && !(current is string)
                 && (p.GetSetMethod() == null || children.Count > 1 || !p.PropertyType.IsAssignableFrom(ResolveType(children[0].Name))))
@@ -197,7 +198,7 @@ namespace System.Windows.Markup
                     Hook(obj, ev, a.Value);
                     return;
                 }
-                SetProperty(obj, null, local, Evaluate(a.Value));
+                SetProperty(obj, ResolveType(e.Name), local, Evaluate(a.Value));
                 return;
             }
             XNamespace ns = a.Name.Namespace == XNamespace.None ? e.GetDefaultNamespace() : a.Name.Namespace;
@@ -236,7 +237,7 @@ namespace System.Windows.Markup
             }
             if (owner == null || owner.IsInstanceOfType(obj))
             {
-                PropertyInfo p = FindProperty(obj.GetType(), name);
+                PropertyInfo p = FindProperty(lookup, name);
                 if (p != null && p.GetSetMethod() != null)
                 {
                     p.SetValue(obj, Coerce(value, p.PropertyType), null);
