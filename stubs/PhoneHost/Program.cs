@@ -1,8 +1,8 @@
 /*
- * The start: does the phone's part of running the app and no more. It loads the app, creates its
- * App, raises Launching, navigates the root frame to the manifest's DefaultTask page and runs the
- * UI loop, reading commands a line at a time from the file named on the command line (else from
- * standard input):
+ * The start, standing in for the phone itself: it does the phone's part of running the app and no
+ * more. It loads the app, creates its App, raises Launching, navigates the root frame to the
+ * manifest's DefaultTask page and runs the UI loop, reading commands a line at a time from the
+ * file named on the command line (else from standard input):
  *   notify TEXT   the main page's script calls window.external.notify(TEXT)
  *   tap X         a tap on the element named X, else showing the text X, else the app bar button X
  *   select X      the panorama or pivot moves to its item with header X

@@ -111,5 +111,42 @@ namespace CyreZo.Tests
 
             Assert.DoesNotContain("WebBrowser Name=web_appbase", output);
         }
+
+        [Fact]
+        public void ReachabilityAnswersAtOnceForAMalformedAddress()
+        {
+            string output = Run("notify Network.IsReachable;not an address;reach", "--fresh");
+
+            Assert.Contains("InvokeScript web_appbase reach(\"0\")", output);
+        }
+
+        [Fact]
+        public void ShakeAnswersAgainAfterUnregistering()
+        {
+            string output = Run("notify Shake;register;on;off;shaken\nwait 100\nnotify Shake;unregister\nnotify Shake;register;on;off;shaken\nwait 100", "--fresh");
+
+            Assert.Equal(2, output.Split('\n').Count(l => l.StartsWith("InvokeScript web_appbase on(")));
+        }
+
+        [Fact]
+        public void ExternalBrowserOpensALinkAndReportsItsClosingOnBack()
+        {
+            string output = Run("notify ExternalBrowser;openLink;opened;failed;moved;closed;{\"url\":\"http://localhost/page\"}\nwait 100\nback\nwait 100\nscreen", "--fresh");
+
+            Assert.Contains("Navigate externalBrowser http://localhost/page", output);
+            Assert.Contains("InvokeScript web_appbase opened(\"\")", output);
+            Assert.Contains("InvokeScript web_appbase moved(\"http://localhost/page\")", output);
+            Assert.Contains("InvokeScript web_appbase closed(\"window_close\")", output);
+            Assert.Contains("WebBrowser Name=web_appbase", output);
+        }
+
+        [Fact]
+        public void CloseAppEndsTheApp()
+        {
+            string output = Run("notify ConduitApp;closeApp\nwait 100\nscreen", "--fresh");
+
+            Assert.Contains("App ended: QuitException", output);
+            Assert.DoesNotContain("WebBrowser Name=web_appbase", output);
+        }
     }
 }
