@@ -96,6 +96,7 @@ namespace PhoneHost
             {
                 _loop.RunFor(TimeSpan.FromSeconds(2));
             }
+            _loop.WaitForOperations(TimeSpan.FromSeconds(10));
             if (_loop.EndedBy != null)
             {
                 output.WriteLine("App ended: " + _loop.EndedBy.GetType().Name + ": " + _loop.EndedBy.Message);

@@ -18,6 +18,7 @@ namespace System.Windows.Threading
         readonly List<DispatcherTimer> _timers = new List<DispatcherTimer>();
         readonly Stopwatch _clock = Stopwatch.StartNew();
         readonly Thread _thread;
+        int _operations;
 
         UILoop()
         {
@@ -105,6 +106,28 @@ namespace System.Windows.Threading
         public override SynchronizationContext CreateCopy()
         {
             return this;
+        }
+
+        // Background operations (BackgroundWorker) count themselves in and out here.
+        public override void OperationStarted()
+        {
+            Interlocked.Increment(ref _operations);
+        }
+
+        public override void OperationCompleted()
+        {
+            Interlocked.Decrement(ref _operations);
+        }
+
+        // Waits, at most for the given time, until the app's background operations have finished:
+        // on the phone they end with the app, here they would outlive it in the same process.
+        internal void WaitForOperations(TimeSpan most)
+        {
+            Stopwatch waited = Stopwatch.StartNew();
+            while (Volatile.Read(ref _operations) > 0 && waited.Elapsed < most)
+            {
+                Thread.Sleep(10);
+            }
         }
 
         internal void Schedule(DispatcherTimer timer)
