@@ -213,6 +213,8 @@ namespace CyreZo
             {
                 Log("Loading from data dump");
                 _dumpUsed = true;
+                web_appbase.Visibility = Visibility.Collapsed;
+                panorama.Visibility = Visibility.Visible;
                 createApp(dump);
             }
             else

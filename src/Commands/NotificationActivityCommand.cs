@@ -12,7 +12,7 @@ namespace CyreZo.Commands
 
 		public NotificationActivityCommand(MainPage owerPage)
 		{
-
+			owner = owerPage;
 		}
 
 		private void Start(String message)

@@ -59,7 +59,7 @@ namespace CyreZo.Pages
             if (followButton != null)
             {
                 followButton.Tag = "";
-                followButton.Click += FollowButton_Click;
+                followButton.Click -= FollowButton_Click;
                 followButton.Visibility = Visibility.Collapsed;
             }
 

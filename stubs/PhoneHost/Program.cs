@@ -4,7 +4,10 @@
  * manifest's DefaultTask page and runs the UI loop, reading commands a line at a time from the
  * file named on the command line (else from standard input):
  *   notify TEXT   the main page's script calls window.external.notify(TEXT)
- *   tap X         a tap on the element named X, else showing the text X, else the app bar button X
+ *   tap X         a tap on the element named X, else showing the text X, else a link with the
+ *                 text X in rich text, else the app bar button X
+ *   swipe X DX    a horizontal swipe of DX pixels on the element named X
+ *   accel X Y Z   every started accelerometer reads (X, Y, Z)
  *   select X      the panorama or pivot moves to its item with header X
  *   back          the hardware Back key
  *   wait MS       MS milliseconds pass on the UI loop
@@ -20,10 +23,12 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xml.Linq;
+using Microsoft.Devices.Sensors;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 
@@ -115,6 +120,17 @@ namespace PhoneHost
                 case "tap":
                     Tap(arg, output);
                     break;
+                case "swipe":
+                    string[] swipe = arg.Split(' ');
+                    TouchInput.Swipe(Find<FrameworkElement>(e => e.Name == swipe[0]), double.Parse(swipe[1]), 0);
+                    break;
+                case "accel":
+                    double[] reading = arg.Split(' ').Select(double.Parse).ToArray();
+                    foreach (Accelerometer accelerometer in Accelerometer.Started.ToArray())
+                    {
+                        accelerometer.RaiseReading(reading[0], reading[1], reading[2]);
+                    }
+                    break;
                 case "select":
                     if (!Elements().OfType<Panorama>().Any(p => p.SelectHeader(arg)) && !Elements().OfType<Pivot>().Any(p => p.SelectHeader(arg)))
                     {
@@ -147,6 +163,12 @@ namespace PhoneHost
                 TouchInput.Tap(element);
                 return;
             }
+            Hyperlink link = Elements().OfType<RichTextBox>().SelectMany(r => r.Blocks.OfType<Paragraph>()).SelectMany(p => Links(p.Inlines)).FirstOrDefault(l => LinkText(l) == target);
+            if (link != null)
+            {
+                link.RaiseClick();
+                return;
+            }
             PhoneApplicationPage page = PhoneApplicationFrame.Current.Content as PhoneApplicationPage;
             if (page != null && page.ApplicationBar != null)
             {
@@ -160,6 +182,26 @@ namespace PhoneHost
                 }
             }
             output.WriteLine("Nothing to tap: " + target);
+        }
+
+        static IEnumerable<Hyperlink> Links(InlineCollection inlines)
+        {
+            foreach (Span span in inlines.OfType<Span>())
+            {
+                if (span is Hyperlink)
+                {
+                    yield return (Hyperlink)span;
+                }
+                foreach (Hyperlink link in Links(span.Inlines))
+                {
+                    yield return link;
+                }
+            }
+        }
+
+        static string LinkText(Span span)
+        {
+            return string.Concat(span.Inlines.Select(i => i is Run ? ((Run)i).Text : i is Span ? LinkText((Span)i) : ""));
         }
 
         static T Find<T>(Func<T, bool> match) where T : class

@@ -60,5 +60,16 @@ namespace System.Windows.Documents
         public event RoutedEventHandler Click;
 
         public string TargetName { get; set; }
+
+        // The user tapping the link.
+        internal void RaiseClick()
+        {
+            if (Click != null)
+            {
+                RoutedEventArgs e = new RoutedEventArgs();
+                e.OriginalSource = this;
+                Click(this, e);
+            }
+        }
     }
 }

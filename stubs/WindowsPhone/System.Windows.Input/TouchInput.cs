@@ -1,6 +1,6 @@
 /*
- * Stands in for the Windows Phone platform: the touch screen. The host uses it to tap an element;
- * the events go up from the element through its parents, as on the phone.
+ * Stands in for the Windows Phone platform: the touch screen. The host and tests use it to tap or
+ * swipe an element; the events go up from the element through its parents, as on the phone.
  */
 using System;
 using System.Collections.Generic;
@@ -24,6 +24,37 @@ namespace System.Windows.Input
             foreach (UIElement e in Route(target))
             {
                 e.OnMouseLeftButtonUpCore(up);
+            }
+        }
+
+        // A swipe by (x, y) pixels: ManipulationStarted, one ManipulationDelta, ManipulationCompleted.
+        internal static void Swipe(UIElement target, double x, double y)
+        {
+            ManipulationDelta move = new ManipulationDelta();
+            move.Translation = new Point(x, y);
+            ManipulationStartedEventArgs started = new ManipulationStartedEventArgs();
+            started.OriginalSource = target;
+            started.ManipulationContainer = target;
+            foreach (UIElement e in Route(target))
+            {
+                e.OnManipulationStartedCore(started);
+            }
+            ManipulationDeltaEventArgs delta = new ManipulationDeltaEventArgs();
+            delta.OriginalSource = target;
+            delta.ManipulationContainer = target;
+            delta.DeltaManipulation = move;
+            delta.CumulativeManipulation = move;
+            foreach (UIElement e in Route(target))
+            {
+                e.OnManipulationDeltaCore(delta);
+            }
+            ManipulationCompletedEventArgs completed = new ManipulationCompletedEventArgs();
+            completed.OriginalSource = target;
+            completed.ManipulationContainer = target;
+            completed.TotalManipulation = move;
+            foreach (UIElement e in Route(target))
+            {
+                e.OnManipulationCompletedCore(completed);
             }
         }
 

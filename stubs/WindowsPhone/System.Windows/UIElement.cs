@@ -92,5 +92,29 @@ namespace System.Windows
                 MouseMove(this, e);
             }
         }
+
+        internal void OnManipulationStartedCore(ManipulationStartedEventArgs e)
+        {
+            if (ManipulationStarted != null && !e.Handled)
+            {
+                ManipulationStarted(this, e);
+            }
+        }
+
+        internal void OnManipulationDeltaCore(ManipulationDeltaEventArgs e)
+        {
+            if (ManipulationDelta != null && !e.Handled)
+            {
+                ManipulationDelta(this, e);
+            }
+        }
+
+        internal void OnManipulationCompletedCore(ManipulationCompletedEventArgs e)
+        {
+            if (ManipulationCompleted != null && !e.Handled)
+            {
+                ManipulationCompleted(this, e);
+            }
+        }
     }
 }
