@@ -10,14 +10,14 @@ namespace CyreZo.Tests
     // Starts and drives the app through the phone host, one app at a time.
     public class AppTests
     {
-        static string Run(string input, params string[] args)
+        internal static string Run(string input, params string[] args)
         {
             StringWriter output = new StringWriter();
             Assert.Equal(0, PhoneHost.Phone.Run(args, new StringReader(input), output));
             return output.ToString();
         }
 
-        static string ReadStored(string path)
+        internal static string ReadStored(string path)
         {
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
             using (StreamReader reader = new StreamReader(store.OpenFile(path, FileMode.Open)))
