@@ -11,7 +11,7 @@
  *   select X      the panorama or pivot moves to its item with header X
  *   back          the hardware Back key
  *   wait MS       MS milliseconds pass on the UI loop
- *   screen        prints the tree under RootVisual
+ *   screen        prints the tree under RootVisual (names, texts, Collapsed, backgrounds, Busy)
  *   #...          a comment
  * Options: --fresh starts as a new install; --query 'a=1&b=2' adds a query to the start page's Uri.
  */
@@ -264,6 +264,20 @@ namespace PhoneHost
             if (ui != null && ui.Visibility == Visibility.Collapsed)
             {
                 line += " Collapsed";
+            }
+            PropertyInfo background = element.GetType().GetProperty("Background");
+            object brush = background != null ? background.GetValue(element, null) : null;
+            if (brush is SolidColorBrush)
+            {
+                line += " Background=" + ((SolidColorBrush)brush).Color;
+            }
+            else if (brush is ImageBrush && ((ImageBrush)brush).ImageSource != null)
+            {
+                line += " Background=image";
+            }
+            if (element is ProgressBar && ((ProgressBar)element).IsIndeterminate)
+            {
+                line += " Busy";
             }
             output.WriteLine(line);
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)

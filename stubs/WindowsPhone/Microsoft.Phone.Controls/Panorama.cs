@@ -1,7 +1,8 @@
 /*
  * Stands in for the Windows Phone platform (the phone SDK): Panorama and Pivot with their items.
  * Both are items controls with a title and one selected item (the first while none is chosen);
- * swiping is replaced by SelectHeader, which the host calls. No layout and no animation.
+ * swiping is replaced by SelectHeader, which the host calls. A panorama item's element header is
+ * its child beside its content. No layout and no animation.
  */
 using System;
 using System.Collections.Generic;
@@ -116,7 +117,40 @@ namespace Microsoft.Phone.Controls
 
     public class PanoramaItem : ContentControl
     {
-        public object Header { get; set; }
+        object _header;
+
+        // An element header is shown above the content, so it is a child as well.
+        public object Header
+        {
+            get { return _header; }
+            set
+            {
+                if (_header is UIElement)
+                {
+                    DetachChild((UIElement)_header);
+                }
+                _header = value;
+                if (value is UIElement)
+                {
+                    AttachChild((UIElement)value);
+                }
+            }
+        }
+
+        internal override IEnumerable<UIElement> VisualChildren
+        {
+            get
+            {
+                if (_header is UIElement)
+                {
+                    yield return (UIElement)_header;
+                }
+                foreach (UIElement child in base.VisualChildren)
+                {
+                    yield return child;
+                }
+            }
+        }
     }
 
     public class Pivot : PhoneItemsSelector
