@@ -342,7 +342,8 @@ namespace CyreZo
 
                 _mainPage.panorama.Background = null;
                 bgImage.ImageSource = null;
-                bitmap.UriSource = null;
+                if (bitmap != null)
+                    bitmap.UriSource = null;
             }
             _mainPage.panorama.Background = null;
 
