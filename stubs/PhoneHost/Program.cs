@@ -5,7 +5,7 @@
  * file named on the command line (else from standard input):
  *   notify TEXT   the main page's script calls window.external.notify(TEXT)
  *   tap X         a tap on the element named X, else showing the text X, else a link with the
- *                 text X in rich text, else the app bar button X
+ *                 text X in rich text, else in a page a WebBrowser shows, else the app bar button X
  *   swipe X DX    a horizontal swipe of DX pixels on the element named X
  *   accel X Y Z   every started accelerometer reads (X, Y, Z)
  *   select X      the panorama or pivot moves to its item with header X
@@ -167,6 +167,10 @@ namespace PhoneHost
             if (link != null)
             {
                 link.RaiseClick();
+                return;
+            }
+            if (Elements().OfType<WebBrowser>().Any(w => w.FollowLink(target)))
+            {
                 return;
             }
             PhoneApplicationPage page = PhoneApplicationFrame.Current.Content as PhoneApplicationPage;
