@@ -1,12 +1,14 @@
 /*
  * Stands in for the Windows Phone platform (the phone SDK): Panorama and Pivot with their items.
- * Both are items controls with a title and one selected item (the first while none is chosen);
- * swiping is replaced by SelectHeader, which the host calls. No layout and no animation.
+ * Both are items controls with a title and one selected item (the first while none is chosen; a
+ * pivot that gets items selects its first and says so); swiping is replaced by SelectHeader, which
+ * the host calls. No layout and no animation.
  */
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Threading;
 
 namespace Microsoft.Phone.Controls
 {
@@ -108,6 +110,23 @@ namespace Microsoft.Phone.Controls
         internal virtual void OnSelected(object item)
         {
         }
+
+        // Selects the first item when none of the items is selected, raising SelectionChanged.
+        internal void SelectFirstItem()
+        {
+            if (Items.Count > 0 && !Items.Contains(_selected))
+            {
+                object item = Items[0];
+                _selected = item;
+                if (SelectionChanged != null)
+                {
+                    SelectionChangedEventArgs e = new SelectionChangedEventArgs(new object[0], new object[] { item });
+                    e.OriginalSource = this;
+                    SelectionChanged(this, e);
+                }
+                OnSelected(item);
+            }
+        }
     }
 
     public class Panorama : PhoneItemsSelector
@@ -121,6 +140,16 @@ namespace Microsoft.Phone.Controls
 
     public class Pivot : PhoneItemsSelector
     {
+        // A pivot that gets items with none of them selected selects its first, later on the UI loop.
+        internal override void OnItemsChanged()
+        {
+            UILoop loop = UILoop.Current;
+            if (loop != null && Items.Count > 0)
+            {
+                loop.Post(SelectFirstItem);
+            }
+        }
+
         // Raised once the newly selected item is shown.
         public event EventHandler<PivotItemEventArgs> LoadedPivotItem;
 

@@ -108,6 +108,11 @@ namespace System.Windows.Controls
                     DetachChild(element);
                 }
             }
+            OnItemsChanged();
+        }
+
+        internal virtual void OnItemsChanged()
+        {
         }
     }
 

@@ -213,7 +213,8 @@ namespace System.Windows
         internal Dictionary<string, object> NameScope { get; set; }
 
         // Makes child a child of this element: sets its parent, then hands on inherited values and,
-        // when this element is live (under RootVisual), raises Loaded down the child's tree.
+        // when this element is live (under RootVisual), raises Loaded down the child's tree: later on
+        // the UI loop, as the phone does, so a handler added right after the Add still hears it.
         internal void AttachChild(UIElement child)
         {
             FrameworkElement fe = child as FrameworkElement;
@@ -230,7 +231,19 @@ namespace System.Windows
             fe.OnInheritedValueChanged(DataContextProperty, oldContext, DataContext);
             if (IsLive)
             {
-                fe.RaiseLoaded();
+                UILoop loop = UILoop.Current;
+                if (loop == null)
+                {
+                    fe.RaiseLoaded();
+                    return;
+                }
+                loop.Post(delegate()
+                {
+                    if (fe.IsLive)
+                    {
+                        fe.RaiseLoaded();
+                    }
+                });
             }
         }
 
