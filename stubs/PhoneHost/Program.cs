@@ -5,7 +5,7 @@
  * file named on the command line (else from standard input):
  *   notify TEXT   the main page's script calls window.external.notify(TEXT)
  *   tap X         a tap on the element named X, else showing the text X, else a link with the
- *                 text X in rich text, else the app bar button X
+ *                 text X in rich text, else the shown app bar's button X
  *   swipe X DX    a horizontal swipe of DX pixels on the element named X
  *   accel X Y Z   every started accelerometer reads (X, Y, Z)
  *   select X      the panorama or pivot moves to its item with header X
@@ -170,7 +170,7 @@ namespace PhoneHost
                 return;
             }
             PhoneApplicationPage page = PhoneApplicationFrame.Current.Content as PhoneApplicationPage;
-            if (page != null && page.ApplicationBar != null)
+            if (page != null && page.ApplicationBar != null && page.ApplicationBar.IsVisible)
             {
                 foreach (ApplicationBarIconButton button in page.ApplicationBar.Buttons)
                 {
