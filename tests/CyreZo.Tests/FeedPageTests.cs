@@ -50,9 +50,9 @@ namespace CyreZo.Tests
             string[] s = Screens(Feed, "p1", "wait 1500\nscreen\nnotify PageCommand;p1;renderFeeds;NoChange\nscreen\n" + Two + "notify PageCommand;p1;renderFeeds;Failure\nscreen", "--fresh");
             string[] next = Screens(Feed, "p1", "wait 1500\nscreen");
 
-            Assert.Contains("PanoramaItem\n            TextBlock \"Loading ...\"", s[1]);
-            Assert.Contains("PanoramaItem\n        WebBrowser", s[2]);
-            Assert.Contains("PanoramaItem\n            TextBlock \"Failed to retrieve data\"", s[3]);
+            Assert.Contains("TextBlock \"P\"\n            TextBlock \"Loading ...\"", s[1]);
+            Assert.Contains("TextBlock \"P\"\n        WebBrowser", s[2]);
+            Assert.Contains("TextBlock \"P\"\n            TextBlock \"Failed to retrieve data\"", s[3]);
             Assert.Contains("TextBlock \"First\"", next[1]);
         }
 
@@ -72,7 +72,7 @@ namespace CyreZo.Tests
         {
             string[] s = Screens(Feed, "p1", Two + "tap First\nwait 1500\ntap share\nscreen\ntap Twitter\nnotify BrowserAcceptsCommands;\nwait 3000\nback\ntap share\nscreen", "--fresh");
 
-            Assert.Contains("StackPanel Name=SharePopup\n", s[1]);
+            Assert.Contains("StackPanel Name=SharePopup Background", s[1]);
             Assert.Contains("InvokeScript web_appbase socialShare(\"1\", \"{\\\"text\\\":\\\"Look\\\"}\")", string.Concat(s));
             Assert.Contains("Nothing to tap: share", string.Concat(s));
             Assert.DoesNotContain("SharePopup", s[2]);
