@@ -61,7 +61,7 @@ namespace CyreZo.Pages
 				easing = new QuadraticEase() { EasingMode = EasingMode.EaseOut };
 
 				TurnsTileEffect.AnimateItem(toPage, -180, 0, cbCompleted, 0, animDuration, easing);
-				_mainPage.ShowProgress(false);
+				_mainPage.ShowProgress(false, null, true);
 			}));
 
 			TurnsTileEffect.AnimateItem(fromPage, 0, 180, animationCompleted, animDuration, animDuration, easing);
