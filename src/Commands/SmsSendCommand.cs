@@ -9,6 +9,7 @@ namespace CyreZo.Commands
 	{
 		public override void Execute(params string[] args)
 		{
+			HasCallback = false;
 			errorCallback = args[0];
 			CallbackArgs = new string[] { String.Empty };
 

@@ -72,6 +72,8 @@ namespace PhoneHost
                 IsolatedStorageFile.GetUserStoreForApplication().Remove();
             }
 
+            // No sensor of an app run before in this process reads for this one.
+            Accelerometer.Started.Clear();
             _loop = UILoop.Start();
             Assembly app = Assembly.Load("CyreZo");
             Activator.CreateInstance(app.GetTypes().First(t => typeof(Application).IsAssignableFrom(t)));
@@ -264,6 +266,11 @@ namespace PhoneHost
             if (ui != null && ui.Visibility == Visibility.Collapsed)
             {
                 line += " Collapsed";
+            }
+            ProgressBar bar = element as ProgressBar;
+            if (bar != null && bar.IsIndeterminate)
+            {
+                line += " Busy";
             }
             output.WriteLine(line);
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
