@@ -73,6 +73,8 @@ namespace PhoneHost
                 IsolatedStorageFile.GetUserStoreForApplication().Remove();
             }
 
+            // No sensor of an app run before in this process reads for this one.
+            Accelerometer.Started.Clear();
             _loop = UILoop.Start();
             Assembly app = Assembly.Load("CyreZo");
             Activator.CreateInstance(app.GetTypes().First(t => typeof(Application).IsAssignableFrom(t)));
