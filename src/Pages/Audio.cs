@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
@@ -190,7 +191,7 @@ namespace CyreZo.Pages
                 tbComposer.Text = s;
 
             _updateSongsList(); 
-            _ShowMediaPlayer(feedIndex);
+            _ShowMediaPlayer(_songsList.FindIndex(song => song.SongURL == audioItem.ItemURL));
         }
 
         protected override void animatePagesGoBack(FrameworkElement fromPage, FrameworkElement toPage, EventHandler cbCompleted)
@@ -216,6 +217,7 @@ namespace CyreZo.Pages
                     return;
 
                 int index = Convert.ToInt32(e.AddedItems[0]);
+                FeedItem feed = _feedsList.First(f => f.ItemURL == _songsList[index].SongURL);
 
                 FrameworkElement fromPage = MainPage.PagesNavigator.CurrentPage;
 
@@ -225,7 +227,7 @@ namespace CyreZo.Pages
 
                 if (fromPage.Name == _GetDetailsPageName())
                 {
-                    _UpdateDetailsPage(fromContent, _feedsList[index], index);
+                    _UpdateDetailsPage(fromContent, feed, _feedsList.IndexOf(feed));
                 }
             }
             catch (Exception)

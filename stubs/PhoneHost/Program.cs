@@ -4,8 +4,8 @@
  * manifest's DefaultTask page and runs the UI loop, reading commands a line at a time from the
  * file named on the command line (else from standard input):
  *   notify TEXT   the main page's script calls window.external.notify(TEXT)
- *   tap X         a tap on the element named X, else showing the text X, else a link with the
- *                 text X in rich text, else the app bar button X
+ *   tap X         a tap on the element named X, else showing the text or image address X, else
+ *                 a link with the text X in rich text, else the app bar button X
  *   swipe X DX    a horizontal swipe of DX pixels on the element named X
  *   accel X Y Z   every started accelerometer reads (X, Y, Z)
  *   select X      the panorama or pivot moves to its item with header X
@@ -160,6 +160,11 @@ namespace PhoneHost
             UIElement element = Find<FrameworkElement>(e => e.Name == target) ?? Find<FrameworkElement>(e => Text(e) == target);
             if (element != null)
             {
+                // The finger lands on the innermost element that fills the one found: its only child.
+                while (VisualTreeHelper.GetChildrenCount(element) == 1)
+                {
+                    element = (UIElement)VisualTreeHelper.GetChild(element, 0);
+                }
                 TouchInput.Tap(element);
                 return;
             }
@@ -228,14 +233,15 @@ namespace PhoneHost
             }
         }
 
-        // The text an element shows: its Text, or a Content or Header that is not an element.
+        // The text an element shows: its Text, or a Content or Header that is not an element, or the
+        // address of the image it shows (a Source that is text).
         static string Text(DependencyObject element)
         {
-            foreach (string name in new[] { "Text", "Content", "Header" })
+            foreach (string name in new[] { "Text", "Content", "Header", "Source" })
             {
                 PropertyInfo property = element.GetType().GetProperty(name);
                 object value = property != null ? property.GetValue(element, null) : null;
-                if (value != null && !(value is UIElement))
+                if (value != null && !(value is UIElement) && (name != "Source" || value is string))
                 {
                     return value.ToString();
                 }

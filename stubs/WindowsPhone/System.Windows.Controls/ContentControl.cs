@@ -1,7 +1,8 @@
 /*
  * Stands in for the Windows Phone platform (Silverlight for Windows Phone): ContentControl and
  * UserControl, controls with one piece of content. A UIElement content is the child; other content
- * with a ContentTemplate gets the template's new element, whose DataContext is the content.
+ * with a ContentTemplate gets the template's new element, whose DataContext is the content; other
+ * content without one is shown as its text in a TextBlock, whose DataContext is the content.
  */
 using System;
 using System.Collections.Generic;
@@ -45,6 +46,13 @@ namespace System.Windows.Controls
                     root.DataContext = content;
                 }
                 child = root;
+            }
+            else if (child == null && content != null)
+            {
+                TextBlock text = new TextBlock();
+                text.Text = content.ToString();
+                text.DataContext = content;
+                child = text;
             }
             if (child != null)
             {

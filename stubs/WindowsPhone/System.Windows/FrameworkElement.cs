@@ -26,7 +26,8 @@ namespace System.Windows
         public static readonly DependencyProperty StyleProperty = DependencyProperty.Register("Style", typeof(Style), typeof(FrameworkElement), null);
 
         static readonly List<FrameworkElement> _layoutListeners = new List<FrameworkElement>();
-        static bool _layoutPending;
+        // The UI loop a layout pass is waiting on: a loop that ended with one pending holds no other.
+        static UILoop _layoutPending;
 
         DependencyObject _parent;
         ResourceDictionary _resources;
@@ -320,14 +321,14 @@ namespace System.Windows
         internal static void RequestLayout()
         {
             UILoop loop = UILoop.Current;
-            if (_layoutPending || loop == null)
+            if (_layoutPending == loop || loop == null)
             {
                 return;
             }
-            _layoutPending = true;
+            _layoutPending = loop;
             loop.Post(delegate()
             {
-                _layoutPending = false;
+                _layoutPending = null;
                 foreach (FrameworkElement fe in _layoutListeners.ToArray())
                 {
                     EventHandler handler = fe._layoutUpdated;
