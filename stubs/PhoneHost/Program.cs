@@ -4,8 +4,8 @@
  * manifest's DefaultTask page and runs the UI loop, reading commands a line at a time from the
  * file named on the command line (else from standard input):
  *   notify TEXT   the main page's script calls window.external.notify(TEXT)
- *   tap X         a tap on the element named X, else showing the text or image address X, else
- *                 a link with the text X in rich text, else the app bar button X
+ *   tap X         a tap on the element named X, else showing the text X, else a link with the
+ *                 text X in rich text, else the app bar button X
  *   swipe X DX    a horizontal swipe of DX pixels on the element named X
  *   accel X Y Z   every started accelerometer reads (X, Y, Z)
  *   select X      the panorama or pivot moves to its item with header X
@@ -14,6 +14,7 @@
  *   screen        prints the tree under RootVisual
  *   #...          a comment
  * Options: --fresh starts as a new install; --query 'a=1&b=2' adds a query to the start page's Uri.
+ * A tap lands on the innermost element that fills X; the text an image shows is its address.
  */
 using System;
 using System.Collections.Generic;
