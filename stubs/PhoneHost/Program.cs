@@ -15,6 +15,7 @@
  *   screen        prints the tree under RootVisual (names, texts, Collapsed, backgrounds, Busy)
  *   #...          a comment
  * Options: --fresh starts as a new install; --query 'a=1&b=2' adds a query to the start page's Uri.
+ * A tap lands on the innermost element that fills X; the text an image shows is its address.
  */
 using System;
 using System.Collections.Generic;
@@ -163,6 +164,11 @@ namespace PhoneHost
             UIElement element = Find<FrameworkElement>(e => e.Name == target) ?? Find<FrameworkElement>(e => Text(e) == target);
             if (element != null)
             {
+                // The finger lands on the innermost element that fills the one found: its only child.
+                while (VisualTreeHelper.GetChildrenCount(element) == 1)
+                {
+                    element = (UIElement)VisualTreeHelper.GetChild(element, 0);
+                }
                 TouchInput.Tap(element);
                 return;
             }
@@ -235,14 +241,15 @@ namespace PhoneHost
             }
         }
 
-        // The text an element shows: its Text, or a Content or Header that is not an element.
+        // The text an element shows: its Text, or a Content or Header that is not an element, or the
+        // address of the image it shows (a Source that is text).
         static string Text(DependencyObject element)
         {
-            foreach (string name in new[] { "Text", "Content", "Header" })
+            foreach (string name in new[] { "Text", "Content", "Header", "Source" })
             {
                 PropertyInfo property = element.GetType().GetProperty(name);
                 object value = property != null ? property.GetValue(element, null) : null;
-                if (value != null && !(value is UIElement))
+                if (value != null && !(value is UIElement) && (name != "Source" || value is string))
                 {
                     return value.ToString();
                 }
