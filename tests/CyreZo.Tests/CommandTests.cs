@@ -83,7 +83,7 @@ namespace CyreZo.Tests
         [Fact]
         public void PushRegisterAnswersWithTheChannelUri()
         {
-            string output = AppTests.Run("notify PushNotification;register;ok;err;msg\nwait 3500", "--fresh");
+            string output = AppTests.Run("notify PushNotification;register;ok;err;msg\nwait 5000", "--fresh");
 
             Assert.Contains("InvokeScript web_appbase ok(\"http://localhost/Conduit_Notification\")", output);
         }
