@@ -118,6 +118,16 @@ namespace CyreZo.Tests
         }
 
         [Fact]
+        public void BackClosesTheApplicationBarThenLeavesTheSharePage()
+        {
+            string output = Run(CreateApp(Shop, Page("News")) + "notify Social;Share;%7B%22title%22%3A%22Hi%22%7D\nwait 1500\nback\nscreen\nback\nwait 1500\nscreen", "--fresh");
+
+            Assert.Equal(1, Count(output, "StackPanel Name=SharePage"));
+            Assert.Equal(2, Count(output, "MainPage|"));
+            Assert.Contains("Panorama Name=panorama|", output);
+        }
+
+        [Fact]
         public void HeaderTypesAndColoursShowInTheHeaderPanel()
         {
             string output = Run(CreateApp("\"header\":{\"type\":0,\"content\":\"Zero\"},\"colors\":{\"infobar_background\":{\"meta\":{\"color\":[{\"color\":\"#ff445566\"}]}}},") + "screen\n"
