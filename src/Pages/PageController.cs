@@ -615,8 +615,6 @@ namespace CyreZo.Pages
 
         protected virtual void _pivot_LoadItems()
         {
-            _pivot.Loaded += new RoutedEventHandler(_pivot_Loaded);
-
             //add dummy items but lazy load them
             var itemsArray = new Collection<PivotItem>();
 
@@ -635,7 +633,8 @@ namespace CyreZo.Pages
             _pivotLoaded = true;
 
             bindPivotEvents();
-
+            // the pivot loaded during the page turn: open it at the tapped tab now
+            _pivot_Loaded(_pivot, null);
         }
 
         void _pivot_Unloaded(object sender, RoutedEventArgs e)

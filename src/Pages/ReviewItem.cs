@@ -39,7 +39,7 @@ namespace CyreZo.Pages
             }
 
             // Set Rich Text
-            if (!string.IsNullOrEmpty(ItemDescription) && !string.IsNullOrEmpty(ItemURL))
+            if (!string.IsNullOrEmpty(ItemDescription))
             {
                 string linkStr = string.IsNullOrEmpty(ItemURL) ? "" : "<Hyperlink TargetName=\"" + ItemURL + "\"> Read More</Hyperlink>";
                 ItemRichDescription = Utils.PrepareTextForRichTextXaml(ItemDescription + linkStr);

@@ -12,10 +12,12 @@
  *   select X      the panorama or pivot moves to its item with header X
  *   back          the hardware Back key
  *   wait MS       MS milliseconds pass on the UI loop
- *   screen        prints the tree under RootVisual (names, texts, Collapsed, backgrounds, Busy)
+ *   screen        prints the tree under RootVisual (names, texts, Collapsed, backgrounds, Busy),
+ *                 then the shown application bar's buttons
  *   #...          a comment
  * Options: --fresh starts as a new install; --query 'a=1&b=2' adds a query to the start page's Uri.
- * A tap lands on the innermost element that fills X; the text an image shows is its address.
+ * A tap lands on the innermost element that fills X; the text an image shows is its address, and
+ * a rich text box's text is its runs and links in order.
  */
 using System;
 using System.Collections.Generic;
@@ -28,6 +30,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using Microsoft.Devices.Sensors;
@@ -106,6 +109,8 @@ namespace PhoneHost
                 _loop.RunFor(TimeSpan.FromSeconds(2));
             }
             _loop.WaitForOperations(TimeSpan.FromSeconds(10));
+            // What the workers posted while the host waited for them.
+            _loop.RunPending();
             if (_loop.EndedBy != null)
             {
                 output.WriteLine("App ended: " + _loop.EndedBy.GetType().Name + ": " + _loop.EndedBy.Message);
@@ -152,6 +157,11 @@ namespace PhoneHost
                     break;
                 case "screen":
                     Print(Application.Current.RootVisual, 0, output);
+                    ApplicationBar bar = ShownApplicationBar();
+                    if (bar != null)
+                    {
+                        output.WriteLine("ApplicationBar" + string.Concat(bar.Buttons.Cast<ApplicationBarIconButton>().Select(b => " \"" + b.Text + "\"")));
+                    }
                     break;
                 default:
                     output.WriteLine("Unknown command " + verb);
@@ -172,7 +182,7 @@ namespace PhoneHost
                 TouchInput.Tap(element);
                 return;
             }
-            Hyperlink link = Elements().OfType<RichTextBox>().SelectMany(r => r.Blocks.OfType<Paragraph>()).SelectMany(p => Links(p.Inlines)).FirstOrDefault(l => LinkText(l) == target);
+            Hyperlink link = Elements().OfType<RichTextBox>().SelectMany(r => r.Blocks.OfType<Paragraph>()).SelectMany(p => Links(p.Inlines)).FirstOrDefault(l => InlinesText(l.Inlines) == target);
             if (link != null)
             {
                 link.RaiseClick();
@@ -182,10 +192,10 @@ namespace PhoneHost
             {
                 return;
             }
-            PhoneApplicationPage page = PhoneApplicationFrame.Current.Content as PhoneApplicationPage;
-            if (page != null && page.ApplicationBar != null && page.ApplicationBar.IsVisible)
+            ApplicationBar bar = ShownApplicationBar();
+            if (bar != null)
             {
-                foreach (ApplicationBarIconButton button in page.ApplicationBar.Buttons)
+                foreach (ApplicationBarIconButton button in bar.Buttons)
                 {
                     if (button.Text == target)
                     {
@@ -212,9 +222,17 @@ namespace PhoneHost
             }
         }
 
-        static string LinkText(Span span)
+        // The text of runs and links, in order.
+        static string InlinesText(InlineCollection inlines)
         {
-            return string.Concat(span.Inlines.Select(i => i is Run ? ((Run)i).Text : i is Span ? LinkText((Span)i) : ""));
+            return string.Concat(inlines.Select(i => i is Run ? ((Run)i).Text : i is Span ? InlinesText(((Span)i).Inlines) : ""));
+        }
+
+        // The current page's application bar while it is shown, else null.
+        static ApplicationBar ShownApplicationBar()
+        {
+            PhoneApplicationPage page = PhoneApplicationFrame.Current.Content as PhoneApplicationPage;
+            return page != null && page.ApplicationBar != null && page.ApplicationBar.IsVisible ? page.ApplicationBar : null;
         }
 
         static T Find<T>(Func<T, bool> match) where T : class
@@ -242,13 +260,22 @@ namespace PhoneHost
         }
 
         // The text an element shows: its Text, or a Content or Header that is not an element, or the
-        // address of the image it shows (a Source that is text).
+        // address of the image it shows (a Source that is text or a bitmap's address), or the
+        // paragraphs of a rich text box.
         static string Text(DependencyObject element)
         {
+            if (element is RichTextBox)
+            {
+                return string.Join("\n", ((RichTextBox)element).Blocks.OfType<Paragraph>().Select(p => InlinesText(p.Inlines)));
+            }
             foreach (string name in new[] { "Text", "Content", "Header", "Source" })
             {
                 PropertyInfo property = element.GetType().GetProperty(name);
                 object value = property != null ? property.GetValue(element, null) : null;
+                if (value is BitmapImage && ((BitmapImage)value).UriSource != null)
+                {
+                    value = ((BitmapImage)value).UriSource.OriginalString;
+                }
                 if (value != null && !(value is UIElement) && (name != "Source" || value is string))
                 {
                     return value.ToString();

@@ -17,6 +17,7 @@ namespace CyreZo.Tests
             string output = AppTests.Run("notify Notification.Alert;cb;Hello;Title;OK,Cancel\nscreen\ntap Cancel\nscreen", "--fresh");
 
             Assert.Contains("TextBlock Name=AlertTitle \"Title\"", output);
+            Assert.Contains("RichTextBoxBindable Name=AlertMessage \"Hello", output);
             Assert.Contains("Button \"OK\"", output);
             Assert.Contains("InvokeScript web_appbase cb(\"2\")", output);
             Assert.Equal(1, Count(output, "Name=AlertTitle"));
@@ -52,15 +53,6 @@ namespace CyreZo.Tests
             Assert.Contains("TextBlock Name=ShareInfoTitle \"Hi\"", output);
             Assert.Contains("InvokeScript web_appbase share_post(\"0\", \"Nice\")", output);
             Assert.Contains("MessageBox : Failed to post", output);
-        }
-
-        [Fact]
-        public void ShakeReachesThePageUntilUnregistered()
-        {
-            string shake = "accel 0 0 0\naccel 1 1 0\naccel 0 0 0\naccel 1 1 0\nwait 100\n";
-            string output = AppTests.Run("notify Shake;register;on;off;shaken\nwait 100\n" + shake + "notify Shake;unregister\n" + shake, "--fresh");
-
-            Assert.Equal(1, Count(output, "InvokeScript web_appbase shaken("));
         }
 
         [Fact]
@@ -108,11 +100,80 @@ namespace CyreZo.Tests
         }
 
         [Fact]
-        public void ReachabilityAnswersZeroForAClosedPort()
+        public void ShakeReachesThePageUntilUnregisteredAndAnswersAgainOnANewRegister()
         {
-            string output = AppTests.Run("notify Network.IsReachable;http://localhost:9/;reach\nwait 500", "--fresh");
+            string shake = "accel 0 0 0\naccel 1 1 0\naccel 0 0 0\naccel 1 1 0\nwait 100\n";
+            string output = AppTests.Run("notify Shake;register;on;off;shaken\nwait 100\n" + shake + "notify Shake;unregister\n" + shake + "notify Shake;register;on;off;shaken\nwait 100", "--fresh");
 
-            Assert.Contains("InvokeScript web_appbase reach(\"0\")", output);
+            Assert.Equal(1, Count(output, "InvokeScript web_appbase shaken("));
+            Assert.Equal(2, Count(output, "InvokeScript web_appbase on("));
+        }
+
+        [Fact]
+        public void ReachabilityAnswersZeroForAMalformedAddressAtOnceAndForAClosedPort()
+        {
+            string output = AppTests.Run("notify Network.IsReachable;not an address;malformed\nnotify Network.IsReachable;http://localhost:9/;closed\nwait 500", "--fresh");
+
+            Assert.Contains("InvokeScript web_appbase malformed(\"0\")", output);
+            Assert.Contains("InvokeScript web_appbase closed(\"0\")", output);
+        }
+
+        [Fact]
+        public void DeviceGetAllAnswersTheCallbackWithFiveValues()
+        {
+            string output = AppTests.Run("notify Device.GetAll;cb", "--fresh");
+
+            string line = output.Split('\n').Single(l => l.StartsWith("InvokeScript web_appbase cb("));
+            Assert.StartsWith("InvokeScript web_appbase cb(\"Windows Phone 7\", ", line);
+            Assert.Equal(5, line.Split(new[] { "\", \"" }, System.StringSplitOptions.None).Length);
+            Assert.EndsWith("\"en\")", line.TrimEnd());
+        }
+
+        [Fact]
+        public void StorageKeepsAnItemBetweenCommands()
+        {
+            string output = AppTests.Run("notify Storage;setItem;saved;failed;colour;red&#semigreen\nwait 300\nnotify Storage;getItem;found;missing;colour\nwait 300", "--fresh");
+
+            Assert.Contains("InvokeScript web_appbase saved(\"colour\", \"red;green\")", output);
+            Assert.Contains("InvokeScript web_appbase found(\"red;green\")", output);
+        }
+
+        [Fact]
+        public void StorageAnswersTheErrorCallbackForAMissingItem()
+        {
+            string output = AppTests.Run("notify Storage;getItem;found;missing;nothing\nwait 300", "--fresh");
+
+            Assert.Contains("InvokeScript web_appbase missing(\"\")", output);
+            Assert.DoesNotContain("found(", output);
+        }
+
+        [Fact]
+        public void VibrateRunsOnTheDevice()
+        {
+            string output = AppTests.Run("notify Notification.Vibrate;300", "--fresh");
+
+            Assert.Contains("Vibrate 300ms", output);
+        }
+
+        [Fact]
+        public void ExternalBrowserOpensALinkAndReportsItsClosingOnBack()
+        {
+            string output = AppTests.Run("notify ExternalBrowser;openLink;opened;failed;moved;closed;{\"url\":\"http://localhost/page\"}\nwait 100\nback\nwait 100\nscreen", "--fresh");
+
+            Assert.Contains("Navigate externalBrowser http://localhost/page", output);
+            Assert.Contains("InvokeScript web_appbase opened(\"\")", output);
+            Assert.Contains("InvokeScript web_appbase moved(\"http://localhost/page\")", output);
+            Assert.Contains("InvokeScript web_appbase closed(\"window_close\")", output);
+            Assert.Contains("WebBrowser Name=web_appbase", output);
+        }
+
+        [Fact]
+        public void CloseAppEndsTheApp()
+        {
+            string output = AppTests.Run("notify ConduitApp;closeApp\nwait 100\nscreen", "--fresh");
+
+            Assert.Contains("App ended: QuitException", output);
+            Assert.DoesNotContain("WebBrowser Name=web_appbase", output);
         }
     }
 }

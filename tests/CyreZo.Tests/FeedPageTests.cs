@@ -21,7 +21,7 @@ namespace CyreZo.Tests
         {
             string[] s = Screens(Feed, "p1", "notify BrowserAcceptsCommands;\n" + Two + "screen\ntap First\nwait 1500\nscreen\nback\nback\nwait 1500\nscreen", "--fresh");
 
-            Assert.Contains("Image\n                        TextBlock \"First\"", s[1]);
+            Assert.Contains("Image \"http://localhost/i.png\"\n                        TextBlock \"First\"", s[1]);
             Assert.Contains("Image Collapsed\n                        TextBlock \"Second\"", s[1]);
             Assert.Contains("ScrollViewer Name=FeedDetailsPage", s[2]);
             Assert.Contains("TextBlock Name=DetailsTitle \"First\"", s[2]);
@@ -57,13 +57,14 @@ namespace CyreZo.Tests
         }
 
         [Fact]
-        public void TabsListTheirNamesAndATabOpensThePivotAndAsksForItsFeeds()
+        public void TabsListTheirNamesAndATabOpensThePivotAtItAndAsksForItsFeeds()
         {
-            string[] s = Screens(Feed, "p1", "notify BrowserAcceptsCommands;\nnotify PageCommand;p1;renderTabs;{\"tabsList\":[\"Local\",\"World\"]}\nscreen\ntap Local\nwait 2500\nnotify PageCommand;p1;renderFeeds;{\"tabIndex\":0,\"feedsList\":[{\"id\":7,\"title\":\"Near\"}]}\nwait 1000\nscreen", "--fresh");
+            string[] s = Screens(Feed, "p1", "notify BrowserAcceptsCommands;\nnotify PageCommand;p1;renderTabs;{\"tabsList\":[\"Local\",\"World\"]}\nscreen\ntap World\nwait 2500\nnotify PageCommand;p1;renderFeeds;{\"tabIndex\":1,\"feedsList\":[{\"id\":7,\"title\":\"Near\"}]}\nwait 1000\nscreen", "--fresh");
 
             Assert.Contains("ListBox Name=TabsList\n              ListBoxItem\n                TextBlock \"Local\"\n              ListBoxItem\n                TextBlock \"World\"", s[1]);
-            Assert.Contains("conduit_fireEventForPage(\"pageTabSelected\", \"p1\", \"0\")", string.Concat(s));
-            Assert.Contains("PivotItem \"Local\"\n              ScrollItemContentViewer", s[2]);
+            Assert.Contains("conduit_fireEventForPage(\"pageTabSelected\", \"p1\", \"1\")", string.Concat(s));
+            Assert.DoesNotContain("conduit_fireEventForPage(\"pageTabSelected\", \"p1\", \"0\")", string.Concat(s));
+            Assert.Contains("PivotItem \"World\"\n              ScrollItemContentViewer", s[2]);
             Assert.Contains("TextBlock \"Near\"", s[2]);
         }
 

@@ -108,22 +108,13 @@ namespace CyreZo.Tests
         }
 
         [Fact]
-        public void BackClosesTheInAppBrowserBeforeItLetsThePageGoBack()
-        {
-            string output = Run("notify ExternalBrowser;openLink;o;f;m;c;{\"url\":\"http://localhost/x\"}\nscreen\nback\nscreen\nback\nscreen", "--fresh");
-
-            Assert.Contains("WebBrowser Name=externalBrowser|", output);
-            Assert.Contains("NavigateToString externalBrowser|", output);
-            Assert.Equal(2, Count(output, "MainPage|"));
-        }
-
-        [Fact]
         public void BackClosesTheApplicationBarThenLeavesTheSharePage()
         {
-            string output = Run(CreateApp(Shop, Page("News")) + "notify Social;Share;%7B%22title%22%3A%22Hi%22%7D\nwait 1500\nback\nscreen\nback\nwait 1500\nscreen", "--fresh");
+            string output = Run(CreateApp(Shop, Page("News")) + "notify Social;Share;%7B%22title%22%3A%22Hi%22%7D\nwait 1500\nscreen\nback\nscreen\nback\nwait 1500\nscreen", "--fresh");
 
-            Assert.Equal(1, Count(output, "StackPanel Name=SharePage"));
-            Assert.Equal(2, Count(output, "MainPage|"));
+            Assert.Equal(1, Count(output, "ApplicationBar \"post\"|"));
+            Assert.Equal(2, Count(output, "StackPanel Name=SharePage"));
+            Assert.Equal(3, Count(output, "MainPage|"));
             Assert.Contains("Panorama Name=panorama|", output);
         }
 

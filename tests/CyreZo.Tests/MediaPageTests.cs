@@ -14,7 +14,7 @@ namespace CyreZo.Tests
 
         const string Songs = "notify PageCommand;p1;renderFeeds;{'albumTitle':'Album','feedsList':[{'id':1,'title':'Song A','url':'http://127.0.0.1:9/a.mp3','composer':'Bach'},{'id':2,'title':'Song B'},{'id':3,'title':'Song C','url':'http://127.0.0.1:9/c.mp3'}]}\n";
         const string EventTabs = "notify PageCommand;p1;renderTabs;{'tabsList':['Concerts','Talks','Films']}\nnotify PageCommand;p1;renderFeeds;{'tabIndex':0,'feedsList':[{'id':1,'title':'Gig','location':'Hall','venue':{'location':'Main St','lat':32.1,'long':34.8}},{'id':2,'title':'Gig 2'},{'id':3,'title':'Gig 3'}]}\n";
-        const string ReviewFeeds = "notify PageCommand;p1;renderFeeds;{'tabIndex':1,'layoutType':'ReviewsTemplate','item':{'reviewsText':'12 reviews','rating':3.5,'items':[{'description':'Good','link':'http://example.com/r1','reviewer':{'name':'Ann'}}]}}\n";
+        const string ReviewFeeds = "notify PageCommand;p1;renderFeeds;{'tabIndex':1,'layoutType':'ReviewsTemplate','item':{'reviewsText':'12 reviews','rating':3.5,'items':[{'description':'Good','link':'http://example.com/r1','reviewer':{'name':'Ann'}},{'description':'Plain','reviewer':{'name':'Bob'}}]}}\n";
 
         // Starts the app with page p1 of that type (and more pages), then runs input.
         static string Run(string type, string input, string morePages = "")
@@ -126,6 +126,8 @@ namespace CyreZo.Tests
 
             Assert.Contains("TextBlock \"12 reviews\"", output);
             Assert.Contains("TextBlock \"by Ann\"", output);
+            Assert.Contains("RichTextBoxBindable \"Good Read More\"", output);
+            Assert.Contains("RichTextBoxBindable \"Plain\"", output);
         }
 
         [Fact]

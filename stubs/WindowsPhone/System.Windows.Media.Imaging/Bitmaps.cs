@@ -4,6 +4,8 @@
  * decoded; SaveJpeg writes the bytes the bitmap was given.
  */
 using System;
+using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 
 namespace System.Windows.Media.Imaging
@@ -56,6 +58,16 @@ namespace System.Windows.Media.Imaging
         {
             PixelWidth = pixelWidth;
             PixelHeight = pixelHeight;
+        }
+    }
+
+    // An image's address, in XAML or a binding, becomes a bitmap of that address; no address, no image.
+    internal sealed class ImageSourceTextConverter : TypeConverter
+    {
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            string address = (string)value;
+            return address.Length == 0 ? null : new BitmapImage(new Uri(address, UriKind.RelativeOrAbsolute));
         }
     }
 

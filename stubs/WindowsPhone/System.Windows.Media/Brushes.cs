@@ -73,6 +73,7 @@ namespace System.Windows.Media
         UniformToFill
     }
 
+    [TypeConverter(typeof(System.Windows.Media.Imaging.ImageSourceTextConverter))]
     public abstract class ImageSource : DependencyObject
     {
     }
@@ -85,10 +86,5 @@ namespace System.Windows.Media
         }
 
         public string Source { get; private set; }
-
-        public override string ToString()
-        {
-            return Source;
-        }
     }
 }
