@@ -1,7 +1,7 @@
 /*
  * Stands in for the Windows Phone platform (Silverlight for Windows Phone's XAML handling): the
  * builder behind XamlReader and LoadComponent. It makes the object of each element, converts
- * attribute text to property values, evaluates StaticResource, Binding and x:Null, fills
+ * attribute text to property values, evaluates StaticResource and Binding, fills
  * property elements, collections and content properties, keeps x:Name and x:Key, hooks events
  * to the component's methods and keeps DataTemplates as XAML text.
  */
@@ -14,7 +14,6 @@ using System.Reflection;
 using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using System.Windows.Media.Imaging;
 using System.Xml.Linq;
 
 namespace System.Windows.Markup
@@ -29,12 +28,10 @@ namespace System.Windows.Markup
             "System.Windows.Media.Animation", "System.Windows.Media.Imaging", "System.Windows.Shapes", "System.Windows.Documents"
         };
 
-        // Type name, then the property that takes its child elements (for types without [ContentProperty]).
+        // Type name, then the property that takes its child elements.
         static readonly string[] ContentProperties =
         {
-            "Panel", "Children", "ContentControl", "Content", "UserControl", "Content", "Border", "Child",
-            "Popup", "Child", "ItemsControl", "Items", "Storyboard", "Children", "TextBlock", "Inlines",
-            "Span", "Inlines", "Paragraph", "Inlines", "RichTextBox", "Blocks", "ApplicationBar", "Buttons"
+            "Panel", "Children", "ContentControl", "Content", "UserControl", "Content", "Storyboard", "Children"
         };
 
         readonly object _component;
@@ -55,10 +52,6 @@ namespace System.Windows.Markup
         {
             // Members are those of the type the XAML names, also on a component of a derived type.
             Type type = ResolveType(e.Name);
-            if (type.IsPrimitive || type == typeof(string))
-            {
-                return ConvertText(e.Value, type);
-            }
             object obj = target ?? Activator.CreateInstance(type);
             if (_root == null)
             {
@@ -99,11 +92,7 @@ namespace System.Windows.Markup
                 text += t != null ? t.Value : "";
             }
             text = text.Trim();
-            if (obj is ResourceDictionary)
-            {
-                AddItems(obj, content);
-            }
-            else if (content.Count > 0 || text.Length > 0)
+            if (content.Count > 0 || text.Length > 0)
             {
                 string name = content.Count == 0 && FindProperty(type, "Text") != null ? "Text" : ContentPropertyOf(type);
                 Fill(obj, type, name, content, text);
@@ -160,10 +149,6 @@ namespace System.Windows.Markup
                         m.Invoke(collection, new object[] { item });
                         added = true;
                     }
-                }
-                if (!added)
-                {
-                    ((IList)collection).Add(item);
                 }
             }
         }
@@ -277,14 +262,9 @@ namespace System.Windows.Markup
             return null;
         }
 
-        // [ContentProperty] on the type or a base, else the table above.
+        // The table above, for the type or its nearest base there.
         static string ContentPropertyOf(Type type)
         {
-            object[] marks = type.GetCustomAttributes(typeof(ContentPropertyAttribute), true);
-            if (marks.Length > 0)
-            {
-                return ((ContentPropertyAttribute)marks[0]).Name;
-            }
             for (Type t = type; t != null; t = t.BaseType)
             {
                 for (int i = 0; i < ContentProperties.Length; i += 2)
@@ -383,86 +363,34 @@ namespace System.Windows.Markup
                 return fe.Resources;
             }
             Application app = obj as Application;
-            return app != null ? app.Resources : obj as ResourceDictionary;
+            return app != null ? app.Resources : null;
         }
 
-        // Attribute text: a markup extension ({StaticResource k}, {Binding ...}, {x:Null}) or plain text.
+        // Attribute text: a markup extension ({StaticResource k}, {Binding} or {Binding Path}) or plain text.
         object Evaluate(string text)
         {
             if (!text.StartsWith("{"))
             {
                 return text;
             }
-            if (text.StartsWith("{}"))
-            {
-                return text.Substring(2);
-            }
             string body = text.Substring(1, text.LastIndexOf('}') - 1).Trim();
             int space = body.IndexOf(' ');
             string kind = space < 0 ? body : body.Substring(0, space);
-            kind = kind.Substring(kind.IndexOf(':') + 1);
-            List<string> args = SplitArguments(space < 0 ? "" : body.Substring(space + 1));
-            if (kind == "Null")
-            {
-                return null;
-            }
+            string arg = space < 0 ? "" : body.Substring(space + 1).Trim();
             if (kind == "StaticResource")
             {
-                return FindResource(args[0]);
+                return FindResource(arg);
             }
             if (kind != "Binding")
             {
                 throw new NotSupportedException("Markup extension " + kind + ".");
             }
             Binding binding = new Binding();
-            foreach (string arg in args)
+            if (arg.Length > 0)
             {
-                int eq = arg.IndexOf('=');
-                if (eq < 0 || (arg.IndexOf('{') >= 0 && arg.IndexOf('{') < eq))
-                {
-                    SetProperty(binding, null, "Path", arg);
-                }
-                else
-                {
-                    SetProperty(binding, null, arg.Substring(0, eq).Trim(), Evaluate(arg.Substring(eq + 1).Trim().Trim('\'')));
-                }
+                SetProperty(binding, null, "Path", arg);
             }
             return binding;
-        }
-
-        // Splits "a, B=c, D={E f, g}" at the commas outside braces and quotes.
-        static List<string> SplitArguments(string text)
-        {
-            List<string> args = new List<string>();
-            int depth = 0;
-            bool quoted = false;
-            int start = 0;
-            for (int i = 0; i <= text.Length; i++)
-            {
-                char c = i < text.Length ? text[i] : ',';
-                if (c == '\'')
-                {
-                    quoted = !quoted;
-                }
-                else if (!quoted && c == '{')
-                {
-                    depth++;
-                }
-                else if (!quoted && c == '}')
-                {
-                    depth--;
-                }
-                else if (!quoted && depth == 0 && c == ',')
-                {
-                    string arg = text.Substring(start, i - start).Trim();
-                    if (arg.Length > 0)
-                    {
-                        args.Add(arg);
-                    }
-                    start = i + 1;
-                }
-            }
-            return args;
         }
 
         // The elements being built (innermost first), the template's scope, then the application.
@@ -503,29 +431,9 @@ namespace System.Windows.Markup
             }
             t = Nullable.GetUnderlyingType(t) ?? t;
             CultureInfo inv = CultureInfo.InvariantCulture;
-            if (t == typeof(double) && s == "Auto")
-            {
-                return double.NaN;
-            }
-            if (t == typeof(Color))
-            {
-                return Color.Parse(s);
-            }
             if (t.IsAssignableFrom(typeof(SolidColorBrush)))
             {
                 return new SolidColorBrush(Color.Parse(s));
-            }
-            if (t == typeof(Uri))
-            {
-                return new Uri(s, UriKind.RelativeOrAbsolute);
-            }
-            if (t.IsAssignableFrom(typeof(BitmapImage)))
-            {
-                return new BitmapImage(new Uri(s, UriKind.RelativeOrAbsolute));
-            }
-            if (t == typeof(FontFamily))
-            {
-                return new FontFamily(s);
             }
             if (t == typeof(PropertyPath))
             {
@@ -542,7 +450,7 @@ namespace System.Windows.Markup
                     ? new GridLength(s == "*" ? 1.0 : double.Parse(s.TrimEnd('*'), inv), GridUnitType.Star)
                     : new GridLength(double.Parse(s, inv));
             }
-            if (t == typeof(Thickness) || t == typeof(CornerRadius) || t == typeof(Point))
+            if (t == typeof(Thickness))
             {
                 string[] parts = s.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 double[] n = new double[4];
@@ -550,11 +458,7 @@ namespace System.Windows.Markup
                 {
                     n[i] = double.Parse(parts[parts.Length == 1 ? 0 : parts.Length == 2 ? i % 2 : i], inv);
                 }
-                if (t == typeof(Point))
-                {
-                    return new Point(n[0], n[1]);
-                }
-                return t == typeof(Thickness) ? (object)new Thickness(n[0], n[1], n[2], n[3]) : new CornerRadius(n[0], n[1], n[2], n[3]);
+                return new Thickness(n[0], n[1], n[2], n[3]);
             }
             // Numbers, bool, enums, TimeSpan and the types with a TypeConverter (Duration...).
             return TypeDescriptor.GetConverter(t).ConvertFrom(null, inv, s);

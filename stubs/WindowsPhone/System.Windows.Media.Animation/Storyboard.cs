@@ -5,7 +5,6 @@
  */
 using System;
 using System.Collections.ObjectModel;
-using System.Windows.Markup;
 using System.Windows.Threading;
 
 namespace System.Windows.Media.Animation
@@ -14,7 +13,6 @@ namespace System.Windows.Media.Animation
     {
     }
 
-    [ContentProperty("Children")]
     public sealed class Storyboard : Timeline
     {
         public static readonly DependencyProperty TargetNameProperty = DependencyProperty.RegisterAttached("TargetName", typeof(string), typeof(Storyboard), null);

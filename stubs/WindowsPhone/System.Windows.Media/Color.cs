@@ -85,11 +85,6 @@ namespace System.Windows.Media
     // XAML text ("Transparent", "#FF1BA1E2") to a SolidColorBrush.
     internal sealed class BrushTextConverter : TypeConverter
     {
-        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
-        {
-            return sourceType == typeof(string);
-        }
-
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {
             return new SolidColorBrush(Color.Parse((string)value));

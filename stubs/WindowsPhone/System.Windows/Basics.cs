@@ -1,10 +1,9 @@
 /*
  * Stands in for the Windows Phone platform (Silverlight for Windows Phone): the small value types
- * and enums of System.Windows (Visibility, Thickness, Point, GridLength, CornerRadius,
- * alignments, text settings).
+ * and enums of System.Windows (Visibility, Thickness, Point, GridLength, alignments, text
+ * settings).
  */
 using System;
-using System.Globalization;
 
 namespace System.Windows
 {
@@ -93,29 +92,6 @@ namespace System.Windows
         {
             return Left.GetHashCode() ^ Top.GetHashCode() ^ Right.GetHashCode() ^ Bottom.GetHashCode();
         }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", Left, Top, Right, Bottom);
-        }
-    }
-
-    public struct CornerRadius
-    {
-        public CornerRadius(double uniformRadius) : this(uniformRadius, uniformRadius, uniformRadius, uniformRadius) { }
-
-        public CornerRadius(double topLeft, double topRight, double bottomRight, double bottomLeft) : this()
-        {
-            TopLeft = topLeft;
-            TopRight = topRight;
-            BottomRight = bottomRight;
-            BottomLeft = bottomLeft;
-        }
-
-        public double TopLeft { get; set; }
-        public double TopRight { get; set; }
-        public double BottomRight { get; set; }
-        public double BottomLeft { get; set; }
     }
 
     public struct Point
@@ -128,11 +104,6 @@ namespace System.Windows
 
         public double X { get; set; }
         public double Y { get; set; }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "{0},{1}", X, Y);
-        }
     }
 
     public struct GridLength
