@@ -18,8 +18,8 @@ namespace Microsoft.Phone.Controls
         // The frame created last.
         internal static PhoneApplicationFrame Current { get; private set; }
 
-        // The Back key: the page may cancel it; otherwise the frame goes back, and when it cannot,
-        // the answer is true: the app must end.
+        // The Back key: the page may cancel it; otherwise the answer is true: the app must end (it
+        // only goes to its main page, so there is no page to go back to).
         internal bool PressBack()
         {
             CancelEventArgs e = new CancelEventArgs();
@@ -30,11 +30,6 @@ namespace Microsoft.Phone.Controls
             }
             if (e.Cancel)
             {
-                return false;
-            }
-            if (CanGoBack)
-            {
-                GoBack();
                 return false;
             }
             return true;

@@ -1,10 +1,10 @@
 /*
  * Stands in for the Windows Phone platform (the phone SDK): WebBrowser and its event arguments.
- * Nothing is loaded or run: Navigate logs the address and then, on the UI loop, raises Navigating,
- * Navigated and LoadCompleted; InvokeScript logs the call and returns null; the host raises
- * ScriptNotify (window.external.notify) through RaiseScriptNotify. FollowLink is a tap on a link
- * (<a href>) of the page shown, read from the string it was given or, for a relative address, from
- * that file in isolated storage: it raises Navigating and the rest for the link's address.
+ * Nothing is loaded or run: Navigate logs the address and then, on the UI loop, raises Navigating
+ * and LoadCompleted; InvokeScript logs the call and returns null; the host raises ScriptNotify
+ * (window.external.notify) through RaiseScriptNotify. FollowLink is a tap on a link (<a href>) of
+ * the page shown, read from the string it was given or, for a relative address, from that file in
+ * isolated storage: it raises Navigating and the rest for the link's address.
  */
 using System;
 using System.ComponentModel;
@@ -25,7 +25,6 @@ namespace Microsoft.Phone.Controls
             DependencyProperty.Register("IsScriptEnabled", typeof(bool), typeof(WebBrowser), new PropertyMetadata(false));
 
         public event EventHandler<NavigatingEventArgs> Navigating;
-        public event EventHandler<NavigationEventArgs> Navigated;
         public event LoadCompletedEventHandler LoadCompleted;
         public event EventHandler<NotifyEventArgs> ScriptNotify;
 
@@ -60,14 +59,9 @@ namespace Microsoft.Phone.Controls
                 }
                 Source = uri;
                 _html = null;
-                NavigationEventArgs e = new NavigationEventArgs(null, uri);
-                if (Navigated != null)
-                {
-                    Navigated(this, e);
-                }
                 if (LoadCompleted != null)
                 {
-                    LoadCompleted(this, e);
+                    LoadCompleted(this, new NavigationEventArgs(null));
                 }
             });
         }

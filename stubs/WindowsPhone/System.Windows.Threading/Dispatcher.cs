@@ -12,12 +12,6 @@ namespace System.Windows.Threading
         {
         }
 
-        public bool CheckAccess()
-        {
-            UILoop loop = UILoop.Current;
-            return loop == null || loop.IsLoopThread;
-        }
-
         public DispatcherOperation BeginInvoke(Action a)
         {
             UILoop.Require().Post(a);

@@ -17,12 +17,10 @@ namespace System.Windows.Threading
         readonly Queue<Action> _queue = new Queue<Action>();
         readonly List<DispatcherTimer> _timers = new List<DispatcherTimer>();
         readonly Stopwatch _clock = Stopwatch.StartNew();
-        readonly Thread _thread;
         int _operations;
 
         UILoop()
         {
-            _thread = Thread.CurrentThread;
         }
 
         internal static new UILoop Current
@@ -52,11 +50,6 @@ namespace System.Windows.Threading
         internal bool Ended { get; private set; }
         internal Exception EndedBy { get; private set; }
 
-        internal bool IsLoopThread
-        {
-            get { return Thread.CurrentThread == _thread; }
-        }
-
         internal void End(Exception e)
         {
             lock (_queue)
@@ -79,33 +72,6 @@ namespace System.Windows.Threading
         public override void Post(SendOrPostCallback d, object state)
         {
             Post(delegate() { d(state); });
-        }
-
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (IsLoopThread)
-            {
-                d(state);
-                return;
-            }
-            ManualResetEvent done = new ManualResetEvent(false);
-            Post(delegate()
-            {
-                try
-                {
-                    d(state);
-                }
-                finally
-                {
-                    done.Set();
-                }
-            });
-            done.WaitOne();
-        }
-
-        public override SynchronizationContext CreateCopy()
-        {
-            return this;
         }
 
         // Background operations (BackgroundWorker) count themselves in and out here.

@@ -44,33 +44,30 @@ namespace System.Windows
 
     public sealed class DependencyProperty
     {
-        public static readonly object UnsetValue = new object();
         static readonly List<DependencyProperty> _all = new List<DependencyProperty>();
 
         internal string Name { get; private set; }
         internal Type PropertyType { get; private set; }
         internal Type OwnerType { get; private set; }
         internal PropertyMetadata Metadata { get; private set; }
-        internal bool IsAttached { get; private set; }
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
         {
-            return Add(name, propertyType, ownerType, typeMetadata, false);
+            return Add(name, propertyType, ownerType, typeMetadata);
         }
 
         public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)
         {
-            return Add(name, propertyType, ownerType, defaultMetadata, true);
+            return Add(name, propertyType, ownerType, defaultMetadata);
         }
 
-        static DependencyProperty Add(string name, Type propertyType, Type ownerType, PropertyMetadata metadata, bool attached)
+        static DependencyProperty Add(string name, Type propertyType, Type ownerType, PropertyMetadata metadata)
         {
             DependencyProperty dp = new DependencyProperty();
             dp.Name = name;
             dp.PropertyType = propertyType;
             dp.OwnerType = ownerType;
             dp.Metadata = metadata ?? new PropertyMetadata(null);
-            dp.IsAttached = attached;
             lock (_all)
             {
                 _all.Add(dp);
@@ -126,11 +123,6 @@ namespace System.Windows
             get { return Deployment.Current.Dispatcher; }
         }
 
-        public bool CheckAccess()
-        {
-            return Dispatcher.CheckAccess();
-        }
-
         // The element values are inherited from; FrameworkElement answers its Parent.
         internal virtual DependencyObject InheritanceParent
         {
@@ -155,40 +147,12 @@ namespace System.Windows
             return dp.DefaultValue;
         }
 
-        public object ReadLocalValue(DependencyProperty dp)
-        {
-            object value;
-            return _values.TryGetValue(dp, out value) ? value : DependencyProperty.UnsetValue;
-        }
-
-        public object GetAnimationBaseValue(DependencyProperty dp)
-        {
-            return GetValue(dp);
-        }
-
         public void SetValue(DependencyProperty dp, object value)
         {
-            if (value == DependencyProperty.UnsetValue)
-            {
-                ClearValue(dp);
-                return;
-            }
             DropBinding(dp);
             object old = GetValue(dp);
             _values[dp] = value;
             Changed(dp, old, value);
-        }
-
-        public void ClearValue(DependencyProperty dp)
-        {
-            DropBinding(dp);
-            if (!_values.ContainsKey(dp))
-            {
-                return;
-            }
-            object old = GetValue(dp);
-            _values.Remove(dp);
-            Changed(dp, old, GetValue(dp));
         }
 
         void Changed(DependencyProperty dp, object old, object value)
@@ -261,11 +225,6 @@ namespace System.Windows
                     b.Mentor.Bindings.Remove(b);
                 }
             }
-        }
-
-        internal bool HasLocalValue(DependencyProperty dp)
-        {
-            return _values.ContainsKey(dp);
         }
     }
 }
