@@ -191,7 +191,7 @@ namespace Microsoft.Phone.Controls
         {
             if (LoadedPivotItem != null && item is PivotItem)
             {
-                LoadedPivotItem(this, new PivotItemEventArgs((PivotItem)item));
+                LoadedPivotItem(this, new PivotItemEventArgs());
             }
         }
     }
@@ -203,11 +203,5 @@ namespace Microsoft.Phone.Controls
 
     public class PivotItemEventArgs : EventArgs
     {
-        public PivotItemEventArgs(PivotItem item)
-        {
-            Item = item;
-        }
-
-        public PivotItem Item { get; private set; }
     }
 }

@@ -1,6 +1,6 @@
 /*
- * Stands in for the Windows Phone platform (the phone SDK): the marketplace licence. Like any
- * app-store stand-in it answers "not bought": the app runs as a trial.
+ * Stands in for the Windows Phone platform (the phone SDK): the marketplace namespace. The app only
+ * imports it, so its licence holds nothing.
  */
 using System;
 
@@ -8,9 +8,5 @@ namespace Microsoft.Phone.Marketplace
 {
     public sealed class LicenseInformation
     {
-        public bool IsTrial()
-        {
-            return true;
-        }
     }
 }

@@ -98,11 +98,5 @@ namespace System.Windows.Controls
             OnMouseLeftButtonUp(e);
             base.OnMouseLeftButtonUpCore(e);
         }
-
-        internal override void OnMouseMoveCore(MouseEventArgs e)
-        {
-            OnMouseMove(e);
-            base.OnMouseMoveCore(e);
-        }
     }
 }

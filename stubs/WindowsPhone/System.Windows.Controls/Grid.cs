@@ -1,7 +1,6 @@
 /*
  * Stands in for the Windows Phone platform (Silverlight for Windows Phone): Grid with its row and
- * column definitions and the attached Row/Column/RowSpan/ColumnSpan settings. They are kept, not
- * laid out.
+ * column definitions and the attached Row/Column/RowSpan settings. They are kept, not laid out.
  */
 using System;
 using System.Collections.ObjectModel;
@@ -13,7 +12,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", typeof(int), typeof(Grid), null);
         public static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), null);
         public static readonly DependencyProperty RowSpanProperty = DependencyProperty.RegisterAttached("RowSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
-        public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
 
         readonly RowDefinitionCollection _rows = new RowDefinitionCollection();
         readonly ColumnDefinitionCollection _columns = new ColumnDefinitionCollection();

@@ -2,13 +2,12 @@
  * Stands in for the Windows Phone platform (Silverlight for Windows Phone): ItemsControl and its
  * Items. Each item gets an element: a UIElement item is its own, any other item gets a
  * ContentControl showing it through ItemTemplate with the item as DataContext. The elements are the control's
- * children. Setting ItemsSource fills Items from it and follows its changes.
+ * children. Setting ItemsSource fills Items from it.
  */
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 
 namespace System.Windows.Controls
 {
@@ -49,21 +48,10 @@ namespace System.Windows.Controls
 
         static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ItemsControl c = (ItemsControl)d;
-            INotifyCollectionChanged old = e.OldValue as INotifyCollectionChanged;
-            if (old != null)
-            {
-                old.CollectionChanged -= c.SourceChanged;
-            }
-            INotifyCollectionChanged now = e.NewValue as INotifyCollectionChanged;
-            if (now != null)
-            {
-                now.CollectionChanged += c.SourceChanged;
-            }
-            c.SourceChanged(null, null);
+            ((ItemsControl)d).SourceChanged();
         }
 
-        void SourceChanged(object sender, NotifyCollectionChangedEventArgs e)
+        void SourceChanged()
         {
             _items.Clear();
             if (ItemsSource != null)
@@ -91,8 +79,8 @@ namespace System.Windows.Controls
             return element;
         }
 
-        // Keeps the elements in step with Items: added is the new element at index, or null when
-        // the item at index went (index -1: all went).
+        // Keeps the elements in step with Items: added is the new element at index, or null (index
+        // -1) when all items went.
         internal void ElementsChanged(int index, UIElement added)
         {
             if (added != null)
@@ -101,8 +89,8 @@ namespace System.Windows.Controls
             }
             else
             {
-                List<UIElement> gone = index < 0 ? new List<UIElement>(_elements) : _elements.GetRange(index, 1);
-                _elements.RemoveRange(Math.Max(index, 0), gone.Count);
+                List<UIElement> gone = new List<UIElement>(_elements);
+                _elements.Clear();
                 foreach (UIElement element in gone)
                 {
                     DetachChild(element);
@@ -130,18 +118,6 @@ namespace System.Windows.Controls
             UIElement element = _owner.CreateElement(item);
             base.InsertItem(index, item);
             _owner.ElementsChanged(index, element);
-        }
-
-        protected override void SetItem(int index, object item)
-        {
-            RemoveItem(index);
-            InsertItem(index, item);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            base.RemoveItem(index);
-            _owner.ElementsChanged(index, null);
         }
 
         protected override void ClearItems()

@@ -59,14 +59,6 @@ namespace System.Windows.Controls
             base.InsertItem(index, item);
         }
 
-        protected override void SetItem(int index, UIElement item)
-        {
-            UIElement old = this[index];
-            _owner.AttachChild(item);
-            base.SetItem(index, item);
-            _owner.DetachChild(old);
-        }
-
         protected override void RemoveItem(int index)
         {
             UIElement old = this[index];

@@ -13,7 +13,6 @@ namespace System.Windows.Controls
     public class RichTextBox : Control
     {
         readonly BlockCollection _blocks = new BlockCollection();
-        string _xaml = "";
 
         public BlockCollection Blocks
         {
@@ -22,16 +21,15 @@ namespace System.Windows.Controls
 
         public string Xaml
         {
-            get { return _xaml; }
             set
             {
                 _blocks.Clear();
-                _xaml = value ?? "";
-                if (_xaml.Length == 0)
+                string xaml = value ?? "";
+                if (xaml.Length == 0)
                 {
                     return;
                 }
-                foreach (XElement p in XElement.Parse(_xaml, LoadOptions.PreserveWhitespace).Elements())
+                foreach (XElement p in XElement.Parse(xaml, LoadOptions.PreserveWhitespace).Elements())
                 {
                     Paragraph paragraph = new Paragraph();
                     AddInlines(p, paragraph.Inlines);

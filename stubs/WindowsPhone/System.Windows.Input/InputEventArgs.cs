@@ -11,12 +11,10 @@ namespace System.Windows.Input
     {
         public bool Handled { get; set; }
 
-        // Where the touch was; there is no layout, so the point is the same for every element.
-        internal Point Position { get; set; }
-
+        // There is no layout and a tap has no place on the screen: every position is (0, 0).
         public Point GetPosition(UIElement relativeTo)
         {
-            return Position;
+            return new Point();
         }
     }
 
@@ -38,7 +36,6 @@ namespace System.Windows.Input
     public abstract class ManipulationEventArgsBase : RoutedEventArgs
     {
         public bool Handled { get; set; }
-        public UIElement ManipulationContainer { get; internal set; }
         public Point ManipulationOrigin { get; internal set; }
     }
 

@@ -34,14 +34,12 @@ namespace System.Windows.Input
             move.Translation = new Point(x, y);
             ManipulationStartedEventArgs started = new ManipulationStartedEventArgs();
             started.OriginalSource = target;
-            started.ManipulationContainer = target;
             foreach (UIElement e in Route(target))
             {
                 e.OnManipulationStartedCore(started);
             }
             ManipulationDeltaEventArgs delta = new ManipulationDeltaEventArgs();
             delta.OriginalSource = target;
-            delta.ManipulationContainer = target;
             delta.DeltaManipulation = move;
             delta.CumulativeManipulation = move;
             foreach (UIElement e in Route(target))
@@ -50,7 +48,6 @@ namespace System.Windows.Input
             }
             ManipulationCompletedEventArgs completed = new ManipulationCompletedEventArgs();
             completed.OriginalSource = target;
-            completed.ManipulationContainer = target;
             completed.TotalManipulation = move;
             foreach (UIElement e in Route(target))
             {

@@ -157,15 +157,10 @@ namespace System.Windows.Media.Animation
             return steps.ToArray();
         }
 
-        // "Opacity" on the object's type, or "Owner.Name" with Owner a base of the object or a
-        // platform type (attached properties such as Canvas.Left).
+        // "Owner.Name" with Owner the object's type or one of its bases.
         static DependencyProperty FindProperty(DependencyObject obj, string step)
         {
             int dot = step.LastIndexOf('.');
-            if (dot < 0)
-            {
-                return DependencyProperty.Find(obj.GetType(), step);
-            }
             string owner = step.Substring(0, dot);
             Type ownerType = null;
             for (Type t = obj.GetType(); t != null && ownerType == null; t = t.BaseType)
@@ -173,16 +168,6 @@ namespace System.Windows.Media.Animation
                 if (t.Name == owner)
                 {
                     ownerType = t;
-                }
-            }
-            if (ownerType == null)
-            {
-                foreach (Type t in typeof(Timeline).Assembly.GetTypes())
-                {
-                    if (t.Name == owner && t.IsPublic)
-                    {
-                        ownerType = t;
-                    }
                 }
             }
             return ownerType == null ? null : DependencyProperty.Find(ownerType, step.Substring(dot + 1));

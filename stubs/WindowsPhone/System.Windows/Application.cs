@@ -63,27 +63,16 @@ namespace System.Windows
             }
         }
 
-        // Resources come from the app's folder: "path" or "/Assembly;component/path".
+        // Resources come from the app's folder: "path" or "/path".
         public static StreamResourceInfo GetResourceStream(Uri uriResource)
         {
-            string path = uriResource.OriginalString;
-            int component = path.IndexOf(";component/", StringComparison.Ordinal);
-            if (component >= 0)
-            {
-                path = path.Substring(component + ";component/".Length);
-            }
-            path = path.TrimStart('/');
-            int query = path.IndexOfAny(new char[] { '?', '#' });
-            if (query >= 0)
-            {
-                path = path.Substring(0, query);
-            }
+            string path = uriResource.OriginalString.TrimStart('/');
             string file = Path.Combine(AppContext.BaseDirectory, path.Replace('/', Path.DirectorySeparatorChar));
             if (!File.Exists(file))
             {
                 return null;
             }
-            return new StreamResourceInfo(File.OpenRead(file), null);
+            return new StreamResourceInfo(File.OpenRead(file));
         }
 
         public static void LoadComponent(object component, Uri resourceLocator)

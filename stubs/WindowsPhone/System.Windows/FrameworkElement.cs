@@ -146,7 +146,6 @@ namespace System.Windows
                 }
                 return _resources;
             }
-            set { _resources = value; }
         }
 
         // No layout runs: these stay 0 unless the host or a test sets them.

@@ -1,6 +1,7 @@
 /*
  * Stands in for the Windows Phone platform (Silverlight for Windows Phone): ResourceDictionary (keyed
- * resources; a missing key reads as null) and Style (held, not applied: nothing in the app styles).
+ * resources; a missing key reads as null) and Style (AppCreator sets an element's Style; it is held,
+ * not applied).
  */
 using System;
 using System.Collections;
@@ -22,24 +23,9 @@ namespace System.Windows
             set { _items[key] = value; }
         }
 
-        public int Count
-        {
-            get { return _items.Count; }
-        }
-
-        public void Add(object key, object value)
-        {
-            _items.Add(key, value);
-        }
-
         public bool Contains(object key)
         {
             return _items.ContainsKey(key);
-        }
-
-        public void Remove(object key)
-        {
-            _items.Remove(key);
         }
 
         public IEnumerator GetEnumerator()
@@ -50,15 +36,5 @@ namespace System.Windows
 
     public sealed class Style : DependencyObject
     {
-        public Style()
-        {
-        }
-
-        public Style(Type targetType)
-        {
-            TargetType = targetType;
-        }
-
-        public Type TargetType { get; set; }
     }
 }

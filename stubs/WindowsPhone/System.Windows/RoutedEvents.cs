@@ -15,11 +15,5 @@ namespace System.Windows
 
     public sealed class ExceptionRoutedEventArgs : RoutedEventArgs
     {
-        internal ExceptionRoutedEventArgs(Exception errorException)
-        {
-            ErrorException = errorException;
-        }
-
-        public Exception ErrorException { get; private set; }
     }
 }

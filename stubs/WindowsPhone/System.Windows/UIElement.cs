@@ -85,14 +85,6 @@ namespace System.Windows
             }
         }
 
-        internal virtual void OnMouseMoveCore(MouseEventArgs e)
-        {
-            if (MouseMove != null && !e.Handled)
-            {
-                MouseMove(this, e);
-            }
-        }
-
         internal void OnManipulationStartedCore(ManipulationStartedEventArgs e)
         {
             if (ManipulationStarted != null && !e.Handled)
