@@ -19,7 +19,6 @@ namespace CyreZo
         private readonly WebBrowser browser;
         private readonly MainPage page;
         private readonly Dictionary<string, PhoneGapCommand> commands = new Dictionary<string, PhoneGapCommand>();
-        private Watchers _watchers = new Watchers();
 
         public NativeExecution(ref WebBrowser browser, MainPage page)
         {
@@ -54,15 +53,7 @@ namespace CyreZo
                 asyncCommand.OnCommandCompleted += OnCommandCompleted;
             }
 
-            IWatcherCommand watcher = command as IWatcherCommand;
-            if (watcher != null)
-            {
-                watcher.WatcherExecute(ref _watchers, args);
-            }
-            else
-            {
-                command.Execute(args);
-            }
+            command.Execute(args);
 
             if (asyncCommand == null && command.HasCallback)
             {
