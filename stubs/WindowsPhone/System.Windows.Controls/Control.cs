@@ -1,7 +1,8 @@
 /*
  * Stands in for the Windows Phone platform (Silverlight for Windows Phone): Control, the base of the
  * controls: their look settings (kept, not drawn), IsEnabled, and the mouse virtuals that controls
- * override, called on each element of a routed mouse event's way before its ordinary handlers.
+ * override. OnMouseLeftButtonDown and Up are called on each element of a routed mouse event's way
+ * before its ordinary handlers; OnMouseMove never is, as no mouse moves here.
  */
 using System;
 using System.Windows.Input;

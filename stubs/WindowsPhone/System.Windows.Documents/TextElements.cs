@@ -1,7 +1,7 @@
 /*
  * Stands in for the Windows Phone platform (Silverlight for Windows Phone): the rich text pieces a
  * RichTextBox holds: blocks (Paragraph) and inlines (Run, Span, Hyperlink), with their
- * collections. Hyperlink raises Click when the host or a test clicks it.
+ * collections. Hyperlink raises Click when the host clicks it.
  */
 using System;
 using System.Collections.ObjectModel;

@@ -1,6 +1,6 @@
 /*
- * Stands in for the Windows Phone platform: the touch screen. The host and tests use it to tap or
- * swipe an element; the events go up from the element through its parents, as on the phone.
+ * Stands in for the Windows Phone platform: the touch screen. The host uses it to tap or swipe an
+ * element; the events go up from the element through its parents, as on the phone.
  */
 using System;
 using System.Collections.Generic;

@@ -148,7 +148,7 @@ namespace System.Windows
             }
         }
 
-        // No layout runs: these stay 0 unless the host or a test sets them.
+        // No layout runs: these stay 0.
         public double ActualWidth { get; internal set; }
         public double ActualHeight { get; internal set; }
 
