@@ -146,10 +146,9 @@ namespace System.Windows
                 }
                 return _resources;
             }
-            set { _resources = value; }
         }
 
-        // No layout runs: these stay 0 unless the host or a test sets them.
+        // No layout runs: these stay 0.
         public double ActualWidth { get; internal set; }
         public double ActualHeight { get; internal set; }
 
