@@ -126,8 +126,8 @@ namespace CyreZo.Tests
                 + CreateApp("\"header\":{\"type\":2,\"text\":\"Two\",\"imageUrl\":\"/h.png\"},") + "screen", "--fresh");
 
             Assert.Contains("HeaderTitlePanel Background=#90445566|TextBlock \"Zero\"|WebBrowser", output);
-            Assert.Contains("HeaderTitlePanel Background=#90909090|Image|WebBrowser", output);
-            Assert.Contains("HeaderTitlePanel Background=#90909090|Image|TextBlock \"Two\"|WebBrowser", output);
+            Assert.Contains("HeaderTitlePanel Background=#90909090|Image \"/h.png\"|WebBrowser", output);
+            Assert.Contains("HeaderTitlePanel Background=#90909090|Image \"/h.png\"|TextBlock \"Two\"|WebBrowser", output);
         }
 
         [Fact]
