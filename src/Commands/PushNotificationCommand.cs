@@ -92,9 +92,8 @@ namespace CyreZo.Commands {
 					System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() =>
 					{
 						SendAsyncResponse(this.successCallback);
+						_SendNotificationLaunchData();
 					});
-
-					_SendNotificationLaunchData();
 				}
 				catch (Exception) 
 				{

@@ -73,11 +73,11 @@ namespace CyreZo.Tests
         }
 
         [Fact]
-        public void PushRegisterAnswersWithTheChannelUri()
+        public void PushRegisterAnswersWithTheChannelUriThenTheToastTheAppStartedFrom()
         {
-            string output = AppTests.Run("notify PushNotification;register;ok;err;msg\nwait 5000", "--fresh");
+            string output = AppTests.Run("notify PushNotification;register;ok;err;msg\nwait 5000", "--fresh", "--query", "text2=Hi&id=7");
 
-            Assert.Contains("InvokeScript web_appbase ok(\"http://localhost/Conduit_Notification\")", output);
+            Assert.Contains("InvokeScript web_appbase ok(\"http://localhost/Conduit_Notification\")\nMessageBox : _SendNotificationLaunchData: 7\nInvokeScript web_appbase msg(\"Hi\", \"7\", \"\")", output);
         }
 
         [Fact]
