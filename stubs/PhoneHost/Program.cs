@@ -11,7 +11,8 @@
  *   accel X Y Z   every started accelerometer reads (X, Y, Z)
  *   select X      the panorama or pivot moves to its item with header X
  *   back          the hardware Back key
- *   wait MS       MS milliseconds pass on the UI loop
+ *   wait MS       MS milliseconds pass on the UI loop, then the app's workers finish and what
+ *                 they posted runs
  *   screen        prints the tree under RootVisual (names, texts, Collapsed, backgrounds, Busy),
  *                 then the shown application bar's buttons
  *   #...          a comment
@@ -154,6 +155,9 @@ namespace PhoneHost
                     break;
                 case "wait":
                     _loop.RunFor(TimeSpan.FromMilliseconds(int.Parse(arg)));
+                    // The workers the app started have finished too, as they would have on the phone.
+                    _loop.WaitForOperations(TimeSpan.FromSeconds(10));
+                    _loop.RunPending();
                     break;
                 case "screen":
                     Print(Application.Current.RootVisual, 0, output);
