@@ -105,13 +105,7 @@ namespace PhoneHost
                 Execute(verb, arg, output);
                 _loop.RunPending();
             }
-            if (!_loop.Ended)
-            {
-                _loop.RunFor(TimeSpan.FromSeconds(2));
-            }
-            _loop.WaitForOperations(TimeSpan.FromSeconds(10));
-            // What the workers posted while the host waited for them.
-            _loop.RunPending();
+            Wait(TimeSpan.FromSeconds(2));
             if (_loop.EndedBy != null)
             {
                 output.WriteLine("App ended: " + _loop.EndedBy.GetType().Name + ": " + _loop.EndedBy.Message);
@@ -154,10 +148,7 @@ namespace PhoneHost
                     }
                     break;
                 case "wait":
-                    _loop.RunFor(TimeSpan.FromMilliseconds(int.Parse(arg)));
-                    // The workers the app started have finished too, as they would have on the phone.
-                    _loop.WaitForOperations(TimeSpan.FromSeconds(10));
-                    _loop.RunPending();
+                    Wait(TimeSpan.FromMilliseconds(int.Parse(arg)));
                     break;
                 case "screen":
                     Print(Application.Current.RootVisual, 0, output);
@@ -171,6 +162,15 @@ namespace PhoneHost
                     output.WriteLine("Unknown command " + verb);
                     break;
             }
+        }
+
+        // The time passes on the UI loop (none once the app has ended); then the workers the app
+        // started have finished too, as they would have on the phone, and what they posted runs.
+        static void Wait(TimeSpan time)
+        {
+            _loop.RunFor(time);
+            _loop.WaitForOperations(TimeSpan.FromSeconds(10));
+            _loop.RunPending();
         }
 
         static void Tap(string target, TextWriter output)
