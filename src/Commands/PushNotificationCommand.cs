@@ -34,10 +34,11 @@ namespace CyreZo.Commands {
 					(data.ContainsKey(PUSH_DATA_MSG_ID) ? data[PUSH_DATA_MSG_ID] : ""),
 					(data.ContainsKey(PUSH_DATA_HAS_DATA) ? data[PUSH_DATA_HAS_DATA] : "")
 				};
-                MessageBox.Show("_SendNotificationLaunchData: " + CallbackArgs[1]);
+                string message = "_SendNotificationLaunchData: " + CallbackArgs[1];
  
 				System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() =>
 				{
+					MessageBox.Show(message);
 					SendAsyncResponse(this.notificationReceivedCallback);
 				});
 			}
