@@ -277,6 +277,9 @@ namespace CyreZo.Commands {
 				case "unregister":
 					{
 						this.channel.Close();
+						this.isRegistering = false;
+						this.isConnected = false;
+						this.isFirstLoad = true;
 						this.OnCommandCompleted = null;
 					}
 					break;

@@ -73,11 +73,12 @@ namespace CyreZo.Tests
         }
 
         [Fact]
-        public void PushRegisterAnswersWithTheChannelUriThenTheToastTheAppStartedFrom()
+        public void PushRegisterAnswersWithTheChannelUriThenTheLaunchToastAndReopensAfterUnregister()
         {
-            string output = AppTests.Run("notify PushNotification;register;ok;err;msg\nwait 5000", "--fresh", "--query", "text2=Hi&id=7");
+            string output = AppTests.Run("notify PushNotification;register;ok;err;msg\nwait 5000\nnotify PushNotification;unregister;ok;err;msg\nnotify PushNotification;register;ok;err;msg", "--fresh", "--query", "text2=Hi&id=7");
 
             Assert.Contains("InvokeScript web_appbase ok(\"http://localhost/Conduit_Notification\")\nMessageBox : _SendNotificationLaunchData: 7\nInvokeScript web_appbase msg(\"Hi\", \"7\", \"\")", output);
+            Assert.Equal(2, Count(output, "HttpNotificationChannel.Open"));
         }
 
         [Fact]
