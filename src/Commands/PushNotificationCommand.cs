@@ -80,6 +80,13 @@ namespace CyreZo.Commands {
 				{
 					//wait till channel openned..
 					System.Threading.Thread.Sleep(5000);
+					if (this.channel.ChannelUri == null)
+					{
+						//not open yet: channel_ChannelUriUpdated reports the uri when it comes
+						this.isConnected = true;
+						registerChannelhandlers();
+						return;
+					}
 					//worked
 					this.url = this.channel.ChannelUri.ToString();
 					this.isConnected = true;
