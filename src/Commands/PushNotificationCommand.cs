@@ -196,7 +196,7 @@ namespace CyreZo.Commands {
 						foreach (string pair in pairs)
 						{
 							string[] itens = pair.Split('=');
-							data[itens[0]] = itens[1];
+							data[itens[0]] = (itens.Length > 1 ? itens[1] : "");
 						}
 					}
 				}
