@@ -52,14 +52,14 @@ namespace CyreZo.Commands
 					// The Uri constructor throws UriFormatException for a malformed address, which
 					// is reported at once as 0.
 					CallbackArgs = new String[1] { "0" };
-					SendAsyncResponse(args[1]);
+					SendAsyncResponse();
 				}
 			}
 			else
 			{
 				//Network is off
 				CallbackArgs = new String[1] { "0" };
-				SendAsyncResponse(args[1]);
+				SendAsyncResponse();
 
 			}
 		}

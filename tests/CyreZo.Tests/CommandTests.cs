@@ -113,9 +113,9 @@ namespace CyreZo.Tests
         [Fact]
         public void ReachabilityAnswersZeroForAMalformedAddressAtOnceAndForAClosedPort()
         {
-            string output = AppTests.Run("notify Network.IsReachable;not an address;malformed\nnotify Network.IsReachable;http://localhost:9/;closed\nwait 500", "--fresh");
+            string output = AppTests.Run("notify Network.IsReachable;not an address;malformed\nnotify Network.IsReachable;not an address\nnotify Network.IsReachable;http://localhost:9/;closed\nwait 500", "--fresh");
 
-            Assert.Contains("InvokeScript web_appbase malformed(\"0\")", output);
+            Assert.Equal(2, Count(output, "InvokeScript web_appbase malformed(\"0\")"));
             Assert.Contains("InvokeScript web_appbase closed(\"0\")", output);
         }
 
