@@ -68,8 +68,9 @@ namespace CyreZo.Commands
 		private void OpenLink(string arg)
 		{
 			IDictionary<string, object> args = MainPage.jSer.DeserializeObject(arg) as IDictionary<string, object>;
+			Uri url = new Uri((string)args["url"]);
 			_owner.SlideLeft(this);
-			_web.Navigate(new Uri((string)args["url"]));
+			_web.Navigate(url);
 			// Success is sent with one empty string as soon as navigation starts, not when the
 			// page loads. The progress shown next is hidden by the Navigating or LoadCompleted
 			// handler.
@@ -143,8 +144,8 @@ namespace CyreZo.Commands
 				_linkClosedHandler = args[1];
 			}
 
-			// Every exception is swallowed, including the out-of-range read when openLink arrives
-			// with fewer than six arguments.
+			// A failure, such as a malformed or missing url or openLink with fewer than six
+			// arguments, goes to the last error callback given, if any.
 			try
 			{
 				switch (args[0])
@@ -155,7 +156,9 @@ namespace CyreZo.Commands
 			}
 			catch (System.Exception)
 			{
-
+				CallbackArgs = new string[1] { "" };
+				if (errorCallback != null)
+					SendAsyncResponse(errorCallback);
 			}
 		}
 		#endregion

@@ -169,6 +169,15 @@ namespace CyreZo.Tests
         }
 
         [Fact]
+        public void ExternalBrowserReportsAMalformedLinkWithoutOpening()
+        {
+            string output = AppTests.Run("notify ExternalBrowser;openLink;opened;failed;moved;closed;{\"url\":\"not a url\"}\nwait 100\nback\nwait 100", "--fresh");
+
+            Assert.Contains("InvokeScript web_appbase failed(\"\")", output);
+            Assert.DoesNotContain("closed(", output);
+        }
+
+        [Fact]
         public void CloseAppEndsTheApp()
         {
             string output = AppTests.Run("notify ConduitApp;closeApp\nwait 100\nscreen", "--fresh");
