@@ -242,12 +242,17 @@ namespace CyreZo.Commands
                 {
                     _localStorageData = null;
                 }
-                var store = IsolatedStorageFile.GetUserStoreForApplication();
-                string filename = storageDir + "\\" + Utils.GetMacHSAHash(args[0]);
-                // Delete file
-                store.DeleteFile(filename);
+                using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    string filename = storageDir + "\\" + Utils.GetMacHSAHash(args[0]);
+                    // Delete file; a key never stored has none, and its removal succeeds too
+                    if (store.FileExists(filename))
+                    {
+                        store.DeleteFile(filename);
+                    }
+                }
 
-                // Success is reported once DeleteFile returns; if DeleteFile throws, the worker
+                // Success is reported once the file is gone; if DeleteFile throws, the worker
                 // ends before this point and no callback is queued.
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
