@@ -38,12 +38,12 @@ namespace CyreZo.Commands
         public StorageCommand()
         {
             // The load completes through a callback, so until it fires, getItem for the cached key
-            // falls back to reading the file.
+            // falls back to reading the file; a value setItem cached before then is kept.
             string filename = storageDir + "\\" + Utils.GetMacHSAHash(_localStorageKey);
             ResourcesManager.LoadStringFile(filename, (s, e) =>
             {
                 string result = (string)e.Result;
-                if (!string.IsNullOrEmpty(result))
+                if (!string.IsNullOrEmpty(result) && _localStorageData == null)
                 {
                     _localStorageData = result;
                 }
