@@ -60,7 +60,7 @@ namespace CyreZo.Commands
 		{
 
 			// The owner's ExperienceMode flag turns a repeated show into a no-op until
-			// hideExperience clears it.
+			// hideExperience or a failed show clears it.
 			if (_owner.ExperienceMode)
 				return;
 			_owner.ExperienceMode = true;
@@ -111,8 +111,10 @@ namespace CyreZo.Commands
 			}
 			catch (Exception)
 			{
-				// Any failure while opening the page, finding the controls or casting them is
-				// reported to the error callback on the UI dispatcher.
+				// Any failure while opening the page, finding the controls or casting them leaves the
+				// mode and is reported to the error callback, with no arguments, on the UI dispatcher.
+				CallbackArgs = new String[0];
+				_owner.ExperienceMode = false;
 				Deployment.Current.Dispatcher.BeginInvoke(() => { SendAsyncResponse(errorCallback); });
 			}
 
