@@ -34,10 +34,11 @@ namespace CyreZo.Commands {
 					(data.ContainsKey(PUSH_DATA_MSG_ID) ? data[PUSH_DATA_MSG_ID] : ""),
 					(data.ContainsKey(PUSH_DATA_HAS_DATA) ? data[PUSH_DATA_HAS_DATA] : "")
 				};
-                MessageBox.Show("_SendNotificationLaunchData: " + CallbackArgs[1]);
+                string message = "_SendNotificationLaunchData: " + CallbackArgs[1];
  
 				System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() =>
 				{
+					MessageBox.Show(message);
 					SendAsyncResponse(this.notificationReceivedCallback);
 				});
 			}
@@ -79,6 +80,13 @@ namespace CyreZo.Commands {
 				{
 					//wait till channel openned..
 					System.Threading.Thread.Sleep(5000);
+					if (this.channel.ChannelUri == null)
+					{
+						//not open yet: channel_ChannelUriUpdated reports the uri when it comes
+						this.isConnected = true;
+						registerChannelhandlers();
+						return;
+					}
 					//worked
 					this.url = this.channel.ChannelUri.ToString();
 					this.isConnected = true;
@@ -188,7 +196,7 @@ namespace CyreZo.Commands {
 						foreach (string pair in pairs)
 						{
 							string[] itens = pair.Split('=');
-							data[itens[0]] = itens[1];
+							data[itens[0]] = (itens.Length > 1 ? itens[1] : "");
 						}
 					}
 				}
@@ -276,6 +284,9 @@ namespace CyreZo.Commands {
 				case "unregister":
 					{
 						this.channel.Close();
+						this.isRegistering = false;
+						this.isConnected = false;
+						this.isFirstLoad = true;
 						this.OnCommandCompleted = null;
 					}
 					break;

@@ -38,12 +38,12 @@ namespace CyreZo.Commands
         public StorageCommand()
         {
             // The load completes through a callback, so until it fires, getItem for the cached key
-            // falls back to reading the file.
+            // falls back to reading the file; a value setItem cached before then is kept.
             string filename = storageDir + "\\" + Utils.GetMacHSAHash(_localStorageKey);
             ResourcesManager.LoadStringFile(filename, (s, e) =>
             {
                 string result = (string)e.Result;
-                if (!string.IsNullOrEmpty(result))
+                if (!string.IsNullOrEmpty(result) && _localStorageData == null)
                 {
                     _localStorageData = result;
                 }
@@ -242,12 +242,17 @@ namespace CyreZo.Commands
                 {
                     _localStorageData = null;
                 }
-                var store = IsolatedStorageFile.GetUserStoreForApplication();
-                string filename = storageDir + "\\" + Utils.GetMacHSAHash(args[0]);
-                // Delete file
-                store.DeleteFile(filename);
+                using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    string filename = storageDir + "\\" + Utils.GetMacHSAHash(args[0]);
+                    // Delete file; a key never stored has none, and its removal succeeds too
+                    if (store.FileExists(filename))
+                    {
+                        store.DeleteFile(filename);
+                    }
+                }
 
-                // Success is reported once DeleteFile returns; if DeleteFile throws, the worker
+                // Success is reported once the file is gone; if DeleteFile throws, the worker
                 // ends before this point and no callback is queued.
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {

@@ -73,11 +73,12 @@ namespace CyreZo.Tests
         }
 
         [Fact]
-        public void PushRegisterAnswersWithTheChannelUriThenTheToastTheAppStartedFrom()
+        public void PushRegisterAnswersWithTheChannelUriThenTheLaunchToastAndReopensAfterUnregister()
         {
-            string output = AppTests.Run("notify PushNotification;register;ok;err;msg\nwait 5000", "--fresh", "--query", "text2=Hi&id=7");
+            string output = AppTests.Run("notify PushNotification;register;ok;err;msg\nwait 5000\nnotify PushNotification;unregister;ok;err;msg\nnotify PushNotification;register;ok;err;msg", "--fresh", "--query", "text2=Hi&id=7");
 
             Assert.Contains("InvokeScript web_appbase ok(\"http://localhost/Conduit_Notification\")\nMessageBox : _SendNotificationLaunchData: 7\nInvokeScript web_appbase msg(\"Hi\", \"7\", \"\")", output);
+            Assert.Equal(2, Count(output, "HttpNotificationChannel.Open"));
         }
 
         [Fact]
@@ -112,9 +113,9 @@ namespace CyreZo.Tests
         [Fact]
         public void ReachabilityAnswersZeroForAMalformedAddressAtOnceAndForAClosedPort()
         {
-            string output = AppTests.Run("notify Network.IsReachable;not an address;malformed\nnotify Network.IsReachable;http://localhost:9/;closed\nwait 500", "--fresh");
+            string output = AppTests.Run("notify Network.IsReachable;not an address;malformed\nnotify Network.IsReachable;not an address\nnotify Network.IsReachable;http://localhost:9/;closed\nwait 500", "--fresh");
 
-            Assert.Contains("InvokeScript web_appbase malformed(\"0\")", output);
+            Assert.Equal(2, Count(output, "InvokeScript web_appbase malformed(\"0\")"));
             Assert.Contains("InvokeScript web_appbase closed(\"0\")", output);
         }
 
@@ -165,6 +166,15 @@ namespace CyreZo.Tests
             Assert.Contains("InvokeScript web_appbase moved(\"http://localhost/page\")", output);
             Assert.Contains("InvokeScript web_appbase closed(\"window_close\")", output);
             Assert.Contains("WebBrowser Name=web_appbase", output);
+        }
+
+        [Fact]
+        public void ExternalBrowserReportsAMalformedLinkWithoutOpening()
+        {
+            string output = AppTests.Run("notify ExternalBrowser;openLink;opened;failed;moved;closed;{\"url\":\"not a url\"}\nwait 100\nback\nwait 100", "--fresh");
+
+            Assert.Contains("InvokeScript web_appbase failed(\"\")", output);
+            Assert.DoesNotContain("closed(", output);
         }
 
         [Fact]
