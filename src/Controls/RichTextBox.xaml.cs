@@ -50,7 +50,9 @@ namespace CyreZo.Controls
                     // load
                     box.Xaml = e.NewValue as string;
 
-                    // set foreground after loaded
+                    // colour and bind the links now, and again once loaded
+                    box.richText_Loaded(box, null);
+                    box.Loaded -= box.richText_Loaded;
                     box.Loaded += box.richText_Loaded;
                 }
                 catch

@@ -92,10 +92,10 @@ namespace CyreZo.Tests
         }
 
         [Fact]
-        public void TwitterShowsTheAccountAndATweetsLinksAskThePageOrOpenTheBrowser()
+        public void TwitterShowsTheAccountAndEachTweetsLinksAskThePageOrOpenTheBrowser()
         {
             string tweet = "{\"id\":1,\"name\":\"Acme Co\",\"user\":\"acme\",\"totalFollowers\":\"120\",\"feedRichDescription\":\"Hi <Hyperlink TargetName='@bob'>@bob</Hyperlink> <Hyperlink TargetName='#news'>#news</Hyperlink> <Hyperlink TargetName='http://localhost/x'>x</Hyperlink>\"}";
-            string[] s = Screens("a77583ef-758f-45f3-9ad1-9704d82a2154", "t1", "notify BrowserAcceptsCommands;\nnotify PageCommand;t1;renderFeeds;{\"user\":\"acme\",\"totalFollowers\":\"120\",\"totalStatuses\":\"3400\",\"feedsList\":[" + tweet + "]}\nscreen\ntap Acme Co\nwait 1500\nscreen\ntap @bob\ntap #news\nwait 2500\ntap x\nback\nwait 500\ntap FollowButton", "--fresh");
+            string[] s = Screens("a77583ef-758f-45f3-9ad1-9704d82a2154", "t1", "notify BrowserAcceptsCommands;\nnotify PageCommand;t1;renderFeeds;{\"user\":\"acme\",\"totalFollowers\":\"120\",\"totalStatuses\":\"3400\",\"feedsList\":[" + tweet + ",{\"id\":2,\"name\":\"Beta\",\"feedRichDescription\":\"Yo <Hyperlink TargetName='@ann'>@ann</Hyperlink>\"}]}\nscreen\ntap Acme Co\nwait 1500\nscreen\ntap @bob\ntap #news\nwait 2500\ntap x\nback\nwait 500\ntap FollowButton\nback\nwait 500\nback\nback\nwait 1500\ntap Beta\nwait 1500\ntap @ann", "--fresh");
 
             Assert.Contains("TextBlock Name=TwitterAuthor \"@acme\"\n                        TextBlock Name=TwitterNumOfFollowers \"120\"\n                        TextBlock Name=TwitterNumOfTweets \"3400\"", s[1]);
             Assert.Contains("TextBlock Name=TwitterAuthor \"Acme Co\"\n                TextBlock Name=TwitterNumOfFollowers \"120\"\n                TextBlock Name=TwitterNumOfTweets Collapsed", s[2]);
@@ -103,6 +103,7 @@ namespace CyreZo.Tests
             Assert.Contains("conduit_fireEventForPage(\"pageModelCommand\", \"t1\", \"getTweetsForQuery\", \"news\")", string.Concat(s));
             Assert.Contains("Navigate externalBrowser http://localhost/x", string.Concat(s));
             Assert.Contains("Navigate externalBrowser http://www.twitter.com/@acme", string.Concat(s));
+            Assert.Contains("conduit_fireEventForPage(\"pageModelCommand\", \"t1\", \"getTweetsForUser\", \"ann\")", string.Concat(s));
         }
 
         [Fact]
