@@ -233,7 +233,7 @@ namespace CyreZo.PhotoGallery
             {
                 _curIndex = index;
                 showCurrentImages();
-                _curOffset = -_curIndex * ActualWidth;
+                _curOffset = 0;
                 galleryProjection.LocalOffsetX = _curOffset;
                 pictureChanged(oldIndex, index);
             }
