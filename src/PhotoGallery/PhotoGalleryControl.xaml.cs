@@ -231,6 +231,12 @@ namespace CyreZo.PhotoGallery
             int oldIndex = _curIndex;
             if (index >= 0 && index < _images.Count)
             {
+                // drop the images around the old index that the new one does not show
+                for (int i = oldIndex - 1; i <= oldIndex + 1; i++)
+                {
+                    if (i >= 0 && i < _images.Count && Math.Abs(i - index) > 1)
+                        removeImageFromGallery(i);
+                }
                 _curIndex = index;
                 showCurrentImages();
                 _curOffset = 0;
