@@ -139,6 +139,8 @@ namespace CyreZo.PhotoGallery
                 }
             }
             _curIndex = 0;
+            // let the next layout pass show the new images
+            _lastHeight = -1;
         }
 
         private void showCurrentImages()
