@@ -413,7 +413,6 @@ namespace CyreZo.PhotoGallery
             this.Unloaded -= new RoutedEventHandler(Gallery_Unloaded);
             if (_itemsSource != null)
             {
-               _itemsSource.Clear();
                _itemsSource = null;
             }
             Gallery.Children.Clear();
