@@ -231,7 +231,7 @@ namespace CyreZo.PhotoGallery
         public void ShowPicture(int index)
         {
             int oldIndex = _curIndex;
-            if (index >= 0 && index < _images.Count)
+            if (_images != null && index >= 0 && index < _images.Count)
             {
                 // drop the images around the old index that the new one does not show
                 for (int i = oldIndex - 1; i <= oldIndex + 1; i++)
