@@ -372,7 +372,8 @@ namespace CyreZo.Controls
                     {
 
                         List<object> oldItems = new List<object>();
-                        oldItems.Add(_items[previousIndex]);
+                        if (previousIndex < _items.Count)
+                            oldItems.Add(_items[previousIndex]);
 
 
                         List<object> newItems = new List<object>();

@@ -37,7 +37,7 @@ namespace CyreZo.Tests
         [Fact]
         public void AlbumOpensItsPhotosShowMoreTheGalleryAndTakePicture()
         {
-            string output = Run(Album, Party + "notify PageCommand;p1;UpdateAlbumPhotosCount;{\"albumIndex\":0,\"photosCount\":3}\nnotify PageCommand;p1;UpdateAlbumItems;" + Photos("Cake", "Dance") + "\ntap Our party\nwait 1500\ntap Show more\nnotify PageCommand;p1;UpdateAlbumDeltaItems;" + Photos("Cake", "Dance", "Song") + "\nscreen\ntap Dance\nwait 1500\nscreen\nback\nwait 1500\ntap Take picture");
+            string output = Run(Album, Party + "notify PageCommand;p1;UpdateAlbumPhotosCount;{\"albumIndex\":0,\"photosCount\":3}\nnotify PageCommand;p1;UpdateAlbumItems;" + Photos("Cake", "Dance") + "\ntap Our party\nwait 1500\ntap Show more\nnotify PageCommand;p1;UpdateAlbumDeltaItems;" + Photos("Cake", "Dance", "Song") + "\nscreen\ntap Dance\nwait 1500\nscreen\nback\nwait 1500\ntap Take picture\nnotify PageCommand;p1;UpdateAlbumDeltaItems;" + Photos("Cake") + "\ntap Cake\nwait 1500\nscreen");
 
             Assert.Contains("TextBlock \"by Ann\"", output);
             Assert.Contains("ListBoxItem Name=MoreButton \"Show more\" Collapsed", output);
@@ -45,6 +45,7 @@ namespace CyreZo.Tests
             Assert.Contains("TextBlock Name=ImageOfTotal \"2/3\"", output);
             Assert.Contains("conduit_fireEventForPage(\"pageModelCommand\", \"p1\", \"ShowMore\", \"0\")", output);
             Assert.Contains("conduit_fireEventForPage(\"pageModelCommand\", \"p1\", \"TakePhoto\", \"0\")", output);
+            Assert.Contains("TextBlock Name=ImageOfTotal \"1/1\"", output);
         }
 
         [Fact]
