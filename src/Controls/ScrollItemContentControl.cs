@@ -390,7 +390,7 @@ namespace CyreZo.Controls
         {
             get
             {
-                return _items[selectedIndex];
+                return _items != null && selectedIndex < _items.Count ? _items[selectedIndex] : null;
             }
         }
         #endregion
