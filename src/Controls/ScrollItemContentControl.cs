@@ -57,7 +57,7 @@ namespace CyreZo.Controls
 
 
         #region ScrollableHeightOffset
-        public static readonly DependencyProperty ScrollableHeightOffsetProperty = DependencyProperty.Register("ScrollableHeightOffset", typeof(double), typeof(ScrollViewer),
+        public static readonly DependencyProperty ScrollableHeightOffsetProperty = DependencyProperty.Register("ScrollableHeightOffset", typeof(double), typeof(ScrollItemContentControl),
         new PropertyMetadata(OnScrollableHeightOffsetChanged));
 
         public double ScrollableHeightOffset
@@ -68,10 +68,10 @@ namespace CyreZo.Controls
 
         public static void OnScrollableHeightOffsetChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            ScrollViewer c = o as ScrollViewer;
+            ScrollItemContentControl c = o as ScrollItemContentControl;
             if (c != null)
             {
-                c.ScrollToVerticalOffset((double)e.NewValue);
+                c.ScrollerRoot.ScrollToVerticalOffset((double)e.NewValue);
             }
 
         }
