@@ -95,6 +95,7 @@ namespace CyreZo.Controls
         protected override void ScrollItemContentViewer_Unbind()
         {
             UnhookScrollingEvents();
+            ScrollerRoot.LayoutUpdated -= ScrollerRoot_LayoutUpdated;
             ContentContainer.ManipulationStarted -= Content_ManipulationStarted;
             ContentContainer.ManipulationDelta -= Content_ManipulationDelta;
             ContentContainer.ManipulationCompleted -= Content_ManipulationCompleted;
