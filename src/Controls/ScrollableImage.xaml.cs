@@ -40,6 +40,7 @@ namespace CyreZo.Controls
             if (c != null)
             {
                 c._imageUrl = (string)e.NewValue;
+                c._image.Source = null; // drop the old image so the new one loads
                 c._SetLoader();
                 c._LoadImage(); // start loading if visible
             }
