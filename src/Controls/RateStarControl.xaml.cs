@@ -53,10 +53,10 @@ namespace CyreZo.Controls
         }
 
         // min rate.
-        public static readonly DependencyProperty MinRateProperty = DependencyProperty.Register("MinRate", typeof(double), typeof(RateStarControl), new PropertyMetadata(0.0));
+        public static readonly DependencyProperty MinRateProperty = DependencyProperty.Register("MinRate", typeof(double), typeof(RateStarControl), new PropertyMetadata(0.0, OnRateChanged));
         public double MinRate { get { return (double)GetValue(MinRateProperty); } set { SetValue(MinRateProperty, value); } }
         // max rate.
-        public static readonly DependencyProperty MaxRateProperty = DependencyProperty.Register("MaxRate", typeof(double), typeof(RateStarControl), new PropertyMetadata(5.0));
+        public static readonly DependencyProperty MaxRateProperty = DependencyProperty.Register("MaxRate", typeof(double), typeof(RateStarControl), new PropertyMetadata(5.0, OnRateChanged));
         public double MaxRate { get { return (double)GetValue(MaxRateProperty); } set { SetValue(MaxRateProperty, value); } }
 
         // rate.
