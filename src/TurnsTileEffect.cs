@@ -104,14 +104,14 @@ namespace CyreZo
 
         public static void FadeIn(UIElement element, EventHandler cbCompleted = null, int msDuration = 300)
         {
-            element.Opacity = 1.0;
-            Fade(element, 0, cbCompleted, msDuration);
+            element.Opacity = 0.0;
+            Fade(element, 1, cbCompleted, msDuration);
         }
 
         public static void FadeOut(UIElement element, EventHandler cbCompleted = null, int msDuration = 300)
         {
-            element.Opacity = 0.0;
-            Fade(element, 1, cbCompleted, msDuration);
+            element.Opacity = 1.0;
+            Fade(element, 0, cbCompleted, msDuration);
         }
     }
 }
