@@ -67,7 +67,8 @@ namespace CyreZo
             foreach (var x in list)
             {
                 if (x != null)
-                    AnimateItem(element: x, fromAngle: fromAngle, toAngle: toAngle, cbCompleted: (index == list.Length) ? cbCompleted : null, msDelay: (200 * index++), msDuration: 500);
+                    AnimateItem(element: x, fromAngle: fromAngle, toAngle: toAngle, cbCompleted: (index == list.Length) ? cbCompleted : null, msDelay: (200 * index), msDuration: 500);
+                index++;
             }
         }
 
