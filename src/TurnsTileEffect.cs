@@ -67,7 +67,8 @@ namespace CyreZo
             foreach (var x in list)
             {
                 if (x != null)
-                    AnimateItem(element: x, fromAngle: fromAngle, toAngle: toAngle, cbCompleted: (index == list.Length) ? cbCompleted : null, msDelay: (200 * index++), msDuration: 500);
+                    AnimateItem(element: x, fromAngle: fromAngle, toAngle: toAngle, cbCompleted: (index == list.Length) ? cbCompleted : null, msDelay: (200 * index), msDuration: 500);
+                index++;
             }
         }
 
@@ -104,14 +105,14 @@ namespace CyreZo
 
         public static void FadeIn(UIElement element, EventHandler cbCompleted = null, int msDuration = 300)
         {
-            element.Opacity = 1.0;
-            Fade(element, 0, cbCompleted, msDuration);
+            element.Opacity = 0.0;
+            Fade(element, 1, cbCompleted, msDuration);
         }
 
         public static void FadeOut(UIElement element, EventHandler cbCompleted = null, int msDuration = 300)
         {
-            element.Opacity = 0.0;
-            Fade(element, 1, cbCompleted, msDuration);
+            element.Opacity = 1.0;
+            Fade(element, 0, cbCompleted, msDuration);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace CyreZo.Controls
 
 
         #region ScrollableHeightOffset
-        public static readonly DependencyProperty ScrollableHeightOffsetProperty = DependencyProperty.Register("ScrollableHeightOffset", typeof(double), typeof(ScrollViewer),
+        public static readonly DependencyProperty ScrollableHeightOffsetProperty = DependencyProperty.Register("ScrollableHeightOffset", typeof(double), typeof(ScrollItemContentControl),
         new PropertyMetadata(OnScrollableHeightOffsetChanged));
 
         public double ScrollableHeightOffset
@@ -68,10 +68,10 @@ namespace CyreZo.Controls
 
         public static void OnScrollableHeightOffsetChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            ScrollViewer c = o as ScrollViewer;
+            ScrollItemContentControl c = o as ScrollItemContentControl;
             if (c != null)
             {
-                c.ScrollToVerticalOffset((double)e.NewValue);
+                c.ScrollerRoot.ScrollToVerticalOffset((double)e.NewValue);
             }
 
         }
@@ -372,7 +372,8 @@ namespace CyreZo.Controls
                     {
 
                         List<object> oldItems = new List<object>();
-                        oldItems.Add(_items[previousIndex]);
+                        if (previousIndex < _items.Count)
+                            oldItems.Add(_items[previousIndex]);
 
 
                         List<object> newItems = new List<object>();
@@ -389,7 +390,7 @@ namespace CyreZo.Controls
         {
             get
             {
-                return _items[selectedIndex];
+                return _items != null && selectedIndex < _items.Count ? _items[selectedIndex] : null;
             }
         }
         #endregion

@@ -139,6 +139,8 @@ namespace CyreZo.PhotoGallery
                 }
             }
             _curIndex = 0;
+            // let the next layout pass show the new images
+            _lastHeight = -1;
         }
 
         private void showCurrentImages()
@@ -229,11 +231,17 @@ namespace CyreZo.PhotoGallery
         public void ShowPicture(int index)
         {
             int oldIndex = _curIndex;
-            if (index >= 0 && index < _images.Count)
+            if (_images != null && index >= 0 && index < _images.Count)
             {
+                // drop the images around the old index that the new one does not show
+                for (int i = oldIndex - 1; i <= oldIndex + 1; i++)
+                {
+                    if (i >= 0 && i < _images.Count && Math.Abs(i - index) > 1)
+                        removeImageFromGallery(i);
+                }
                 _curIndex = index;
                 showCurrentImages();
-                _curOffset = -_curIndex * ActualWidth;
+                _curOffset = 0;
                 galleryProjection.LocalOffsetX = _curOffset;
                 pictureChanged(oldIndex, index);
             }
@@ -405,7 +413,6 @@ namespace CyreZo.PhotoGallery
             this.Unloaded -= new RoutedEventHandler(Gallery_Unloaded);
             if (_itemsSource != null)
             {
-               _itemsSource.Clear();
                _itemsSource = null;
             }
             Gallery.Children.Clear();
