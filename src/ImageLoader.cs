@@ -128,6 +128,16 @@ namespace CyreZo
                     }
                 }
             }
+            else
+            {
+                // Nothing to show: the waiting loaders still hear that the load ended
+                foreach (var loader in _queue[imageUrlOriginal] as List<ImageLoader>)
+                {
+                    if (loader.cbImageLoaded != null)
+                        loader.cbImageLoaded(loader, null);
+                    loader.cbImageLoaded = null;
+                }
+            }
 
             _queue.Remove(imageUrlOriginal);
             _queue.Remove(imageUrl);
@@ -211,6 +221,16 @@ namespace CyreZo
             catch (Exception err)
             {
                 MainPage.Log("ImageLoad exception: " + err.Message + ". for url: " + _imageUrl);
+                // The queue entry goes too, so a later load of the address starts anew
+                string imageUrlOriginal = _imageUrlOriginal;
+                string imageUrl = _imageUrl;
+                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                {
+                    lock (_queue)
+                    {
+                        DequeueLoader(new MemoryStream(), imageUrlOriginal, imageUrl);
+                    }
+                });
                 _loading = false;
                 if (_shouldDispose)
                     this.Dispose();

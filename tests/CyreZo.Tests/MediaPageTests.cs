@@ -66,6 +66,16 @@ namespace CyreZo.Tests
         }
 
         [Fact]
+        public void APhotoThatFailsToLoadSaysSoEachTimeTheGalleryOpens()
+        {
+            string output = Run(Photos, "notify PageCommand;p1;renderFeeds;{'feedsList':[{'title':'One','smallImage':'/Images/Camera.png','largeImage':'http://127.0.0.1:9/one.png'}]}\ntap /Images/Camera.png\nwait 1500\nscreen\nback\nwait 1000\ntap /Images/Camera.png\nwait 1500\nscreen");
+
+            string[] screens = Screens(output);
+            Assert.Contains("TextBlock \"Failed to load image\"", screens[1]);
+            Assert.Contains("TextBlock \"Failed to load image\"", screens[2]);
+        }
+
+        [Fact]
         public void VideoDetailsPlayTheVideoInTheYouTubeApp()
         {
             string output = Run(Video, "notify PageCommand;p1;renderFeeds;{'feedsList':[{'id':7,'title':'Clip','description':'A clip','embedContent':'http://www.youtube.com/watch?v=abc123'}]}\ntap Clip\nwait 1200\nscreen\ntap PlayVideoButton");
