@@ -73,6 +73,7 @@ namespace CyreZo
             image.Source = cachedBitmapImage;
             if (cbImageLoaded != null)
                 cbImageLoaded(this, null);
+            _imageUrlOriginal = null;
         }
 
         private static object canLoadImageToControl = new object();
@@ -213,6 +214,7 @@ namespace CyreZo
 
                         MainPage.Log("Image loaded: " + _imageUrl);
                         _loading = false;
+                        _imageUrlOriginal = null;
                         if (_shouldDispose)
                             this.Dispose();
                     });
@@ -231,6 +233,7 @@ namespace CyreZo
                         DequeueLoader(new MemoryStream(), imageUrlOriginal, imageUrl);
                     }
                 });
+                _imageUrlOriginal = null;
                 _loading = false;
                 if (_shouldDispose)
                     this.Dispose();
