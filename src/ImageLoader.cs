@@ -104,6 +104,7 @@ namespace CyreZo
                 if (nameList.Count == 1)
                 {
                     var cachedBitmapImage = new BitmapImage();
+                    stream.Seek(0, SeekOrigin.Begin);
                     cachedBitmapImage.SetSource(stream);
                     var loader = nameList[0];
                     loader.Image.Source = cachedBitmapImage;
@@ -120,6 +121,7 @@ namespace CyreZo
                     {
                         var memoryStream = new MemoryStream();
                         memoryStream.Write(buffer, 0, buffer.Length);
+                        memoryStream.Seek(0, SeekOrigin.Begin);
                         var cachedBitmapImage = new BitmapImage();
                         cachedBitmapImage.SetSource(memoryStream);
                         loader.Image.Source = cachedBitmapImage;
