@@ -187,7 +187,7 @@ namespace CyreZo
                 if (response.ResponseUri.AbsoluteUri != _imageUrl)
                 {
                     this._imageUrlOriginal = _imageUrl;
-                    Deployment.Current.Dispatcher.BeginInvoke(() => { DownloadImage(Image, response.ResponseUri.AbsoluteUri, _imageWidth, _imageHeight, this.cbImageLoaded); });
+                    Deployment.Current.Dispatcher.BeginInvoke(() => { DownloadImage(Image, response.ResponseUri.AbsoluteUri, _imageWidth, _imageHeight, this.cbImageLoaded); response.Close(); });
                     return;
                 }
                 Stream stream = response.GetResponseStream();
@@ -209,6 +209,7 @@ namespace CyreZo
                             }
                             DequeueLoader(stream2, _imageUrlOriginal, _imageUrl);
                         }
+                        response.Close();
                         stream = null;
                         response = null;
                         // force Garbage Collector to free up memory
