@@ -134,7 +134,9 @@ namespace CyreZo
 
 					Deployment.Current.Dispatcher.BeginInvoke(delegate()
 					{
-						_media.Source = uri;
+						// A lookup that ends after the user moved to another song is dropped
+						if (songUrl == _songsList[_songIndex].SongURL)
+							_media.Source = uri;
 					});
 
 				}, request);

@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 namespace CyreZo.Tests
@@ -63,6 +66,48 @@ namespace CyreZo.Tests
             string[] screens = Screens(output);
             Assert.Contains("MediaSmallBarSongName \"Song C\"", screens[1]);
             Assert.Contains("SongName \"Song C\"", screens[2]);
+        }
+
+        [Fact]
+        public void ALookupThatEndsAfterTheNextSongStartedDoesNotReplaceIt()
+        {
+            TcpListener port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string address = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            bool slowAnswered = false;
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add(address);
+            server.Start();
+            // Answers the slow song's lookup only after the fast one's, each with an empty 200.
+            new Thread(delegate()
+            {
+                try
+                {
+                    HttpListenerContext slow = server.GetContext();
+                    server.GetContext().Response.Close();
+                    Thread.Sleep(300);
+                    slow.Response.Close();
+                    slowAnswered = true;
+                }
+                catch (System.Exception)
+                {
+                }
+            }).Start();
+            string output;
+            try
+            {
+                output = Run(Audio, "notify PageCommand;p1;renderFeeds;{'feedsList':[{'id':1,'title':'Slow','url':'" + address + "slow.mp3'},{'id':2,'title':'Fast','url':'" + address + "fast.mp3'}]}\ntap Slow\nwait 1200\ntap MediaNextButton\nwait 2000\nscreen");
+            }
+            finally
+            {
+                server.Close();
+            }
+
+            Assert.True(slowAnswered);
+            Assert.Contains("MediaElement MediaPlay Play " + address + "fast.mp3", output);
+            Assert.DoesNotContain("Play " + address + "slow.mp3", output);
+            Assert.Contains("MediaSmallBarSongName \"Fast\"", output);
         }
 
         [Fact]
