@@ -126,8 +126,10 @@ namespace CyreZo
 
 					try
 					{
-						HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(result);
-						uri = new Uri(response.Headers["Location"]);
+						using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(result))
+						{
+							uri = new Uri(response.Headers["Location"]);
+						}
 					}
 					catch (Exception)
 					{ }
