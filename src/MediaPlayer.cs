@@ -267,6 +267,7 @@ namespace CyreZo
 				btn.IconUri = new Uri(ButtonIconUri, UriKind.Relative);
 			}
 			if (Handler != null) btn.Click += Handler;
+			_mainPage.ApplicationBar.Buttons.Add(btn);
 		}
 
 		public void Play()
