@@ -14,7 +14,7 @@ namespace CyreZo
 			{
 				ItemURL = (string)feed["url"];
 			}
-			if (feed.ContainsKey("lyricist"))
+			if (feed.ContainsKey("lyricist") && feed["lyricist"] is string)
 			{
 				ItemLyricist = (feed["lyricist"] as string).Replace("\n", "");
 			}

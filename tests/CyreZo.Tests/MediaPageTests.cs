@@ -15,7 +15,7 @@ namespace CyreZo.Tests
         const string Events = "1002937d-8b19-40de-9df5-ba0d1ea2fbb2";
         const string Reviews = "7a2641b0-ceb2-48d6-b715-344198c73dd3";
 
-        const string Songs = "notify PageCommand;p1;renderFeeds;{'albumTitle':'Album','feedsList':[{'id':1,'title':'Song A','url':'http://127.0.0.1:9/a.mp3','composer':'Bach'},{'id':2,'title':'Song B'},{'id':3,'title':'Song C','url':'http://127.0.0.1:9/c.mp3'}]}\n";
+        const string Songs = "notify PageCommand;p1;renderFeeds;{'albumTitle':'Album','feedsList':[{'id':1,'title':'Song A','url':'http://127.0.0.1:9/a.mp3','composer':'Bach'},{'id':2,'title':'Song B','lyricist':null},{'id':3,'title':'Song C','url':'http://127.0.0.1:9/c.mp3'}]}\n";
         const string EventTabs = "notify PageCommand;p1;renderTabs;{'tabsList':['Concerts','Talks','Films']}\nnotify PageCommand;p1;renderFeeds;{'tabIndex':0,'feedsList':[{'id':1,'title':'Gig','location':'Hall','venue':{'location':'Main St','lat':32.1,'long':34.8}},{'id':2,'title':'Gig 2'},{'id':3,'title':'Gig 3'}]}\n";
         const string ReviewFeeds = "notify PageCommand;p1;renderFeeds;{'tabIndex':1,'layoutType':'ReviewsTemplate','item':{'reviewsText':'12 reviews','rating':3.5,'items':[{'description':'Good','link':'http://example.com/r1','reviewer':{'name':'Ann'}},{'description':'Plain','reviewer':{'name':'Bob'}}]}}\n";
 
