@@ -46,9 +46,9 @@ namespace CyreZo
         }
 
         /// <summary>
-        /// Any failure, such as a missing manifest or an unreadable resource, is swallowed.
-        /// RunWorkerCompleted then fires without an Error, even though only some of the files may
-        /// have been copied.
+        /// Any failure, such as a missing manifest or an unreadable resource, removes the root page,
+        /// so the next launch copies the missing files again, and reaches RunWorkerCompleted as its
+        /// Error.
         /// </summary>
         private static void LoadWebResources_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -59,6 +59,8 @@ namespace CyreZo
             }
             catch (Exception)
             {
+                RemoveFile("www/index.html");
+                throw;
             }
         }
 

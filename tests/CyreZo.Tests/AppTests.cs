@@ -48,6 +48,22 @@ namespace CyreZo.Tests
         }
 
         [Fact]
+        public void AFirstCopyThatFailsPartwayIsDoneAgainOnTheNextStart()
+        {
+            IsolatedStorageFile.GetUserStoreForApplication().Remove();
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                // A folder where the bridge script goes fails its write, after the root page's.
+                store.CreateDirectory("www/nativecom.js");
+                Run("");
+                store.DeleteDirectory("www/nativecom.js");
+            }
+            Run("");
+
+            Assert.Contains("function deviceReady", ReadStored("www/nativecom.js"));
+        }
+
+        [Fact]
         public void ToastQueryIsShownOnStart()
         {
             string output = Run("", "--fresh", "--query", "from=toast");
