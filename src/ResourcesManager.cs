@@ -126,6 +126,7 @@ namespace CyreZo
                             {
                                 var sr = new StreamReader(streamResourceInfo.Stream);
                                 string data = sr.ReadToEnd();
+                                sr.Close();
                                 string nativeComScriptTag = "nativecom.js";
                                 // Any index.html other than the root one gets a "../../" prefix,
                                 // so the path resolves two folders up. For example,
@@ -162,6 +163,7 @@ namespace CyreZo
                             {
                                 var sr = new StreamReader(streamResourceInfo.Stream);
                                 string data = sr.ReadToEnd();
+                                sr.Close();
                                 // The assignment is appended at the end, so it takes effect after
                                 // any assignment to PLATFORM or DEVICE earlier in the file.
                                 data = data + "\r\nPLATFORM = platformEnum.nativeApp; DEVICE=deviceTypeEnum.winPhone;";
