@@ -382,8 +382,8 @@ namespace CyreZo
         /// <summary>
         /// Looks up an image in the local cache only and never downloads it. The path is Images
         /// plus the hash of the URL, the same name SaveImageFromStream writes, so the same URL
-        /// always maps to the same file. Returns null on a cache miss or when reading the file
-        /// throws.
+        /// always maps to the same file. Returns null on a cache miss or when reading or decoding
+        /// the file throws.
         /// </summary>
         public static BitmapImage LoadImageFromURL(string ImageURL)
         {
@@ -420,14 +420,12 @@ namespace CyreZo
                 MemoryStream imgStream = new MemoryStream();
                 imgStream.Write(pixelArray, 0, pixelArray.Length);
                 imgStream.Seek(0, SeekOrigin.Begin);
-                // The image is created before SetSource, so if decoding throws, the catch returns
-                // this empty BitmapImage instead of null.
                 bitmapImg= new BitmapImage();
                 bitmapImg.SetSource(imgStream);
             }
             catch (Exception e)
             {
-                
+                bitmapImg = null;
             }
             return bitmapImg;
         }
