@@ -161,7 +161,7 @@ namespace CyreZo {
     public static string GenerateURL(string url) {
       string usedUrl = url;
       if (!string.IsNullOrEmpty(ProxyServiceURL)) {
-        usedUrl = ProxyServiceURL.Replace("{url}", Uri.EscapeUriString(url));
+        usedUrl = ProxyServiceURL.Replace("{url}", Uri.EscapeDataString(url));
       }
       return usedUrl; 
     }
