@@ -268,7 +268,7 @@ namespace CyreZo {
       string pattern = @"(http(s)?://)+([\w-]+\.)+[\w-]+(/\S\w[\w- ;,./?%&=]\S*)?";
 
       foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(text, pattern)) {
-        if (match.Index > 0) {
+        if (match.Index >= 0) {
           string mname = match.Value.TrimEnd(':');
           returnText.Append(text.Substring(textIndex, match.Index - textIndex));
           returnText.AppendFormat("<Hyperlink Foreground='#FF337CBB' TextDecorations='Underline' TargetName='{0}'>{1}</Hyperlink>", mname, match.Value);
