@@ -30,6 +30,8 @@ namespace CyreZo {
         Stream stream = response.GetResponseStream();
         StreamReader reader = new System.IO.StreamReader(stream);
         string ytBody = reader.ReadToEnd();
+        reader.Close();
+        response.Close();
         // Something like "url=" is used to set the url of the video
         string[] queryStringArray = { ",url=" };
         string[] myfmts = ytBody.Split(queryStringArray, StringSplitOptions.RemoveEmptyEntries);
