@@ -181,6 +181,7 @@ namespace CyreZo
                 {
                     StreamReader reader = new StreamReader(info.Stream);
                     string dumpStr = reader.ReadToEnd();
+                    reader.Close();
 
                     dump = jSer.DeserializeObject(dumpStr) as IDictionary<string, object>;
                     dump = dump["result"] as IDictionary<string, object>;
