@@ -73,6 +73,7 @@ namespace CyreZo
             image.Source = cachedBitmapImage;
             if (cbImageLoaded != null)
                 cbImageLoaded(this, null);
+            _imageUrlOriginal = null;
         }
 
         private static object canLoadImageToControl = new object();
@@ -103,6 +104,7 @@ namespace CyreZo
                 if (nameList.Count == 1)
                 {
                     var cachedBitmapImage = new BitmapImage();
+                    stream.Seek(0, SeekOrigin.Begin);
                     cachedBitmapImage.SetSource(stream);
                     var loader = nameList[0];
                     loader.Image.Source = cachedBitmapImage;
@@ -119,6 +121,7 @@ namespace CyreZo
                     {
                         var memoryStream = new MemoryStream();
                         memoryStream.Write(buffer, 0, buffer.Length);
+                        memoryStream.Seek(0, SeekOrigin.Begin);
                         var cachedBitmapImage = new BitmapImage();
                         cachedBitmapImage.SetSource(memoryStream);
                         loader.Image.Source = cachedBitmapImage;
@@ -126,6 +129,16 @@ namespace CyreZo
                             loader.cbImageLoaded(loader, null);
                         loader.cbImageLoaded = null;
                     }
+                }
+            }
+            else
+            {
+                // Nothing to show: the waiting loaders still hear that the load ended
+                foreach (var loader in _queue[imageUrlOriginal] as List<ImageLoader>)
+                {
+                    if (loader.cbImageLoaded != null)
+                        loader.cbImageLoaded(loader, null);
+                    loader.cbImageLoaded = null;
                 }
             }
 
@@ -174,7 +187,7 @@ namespace CyreZo
                 if (response.ResponseUri.AbsoluteUri != _imageUrl)
                 {
                     this._imageUrlOriginal = _imageUrl;
-                    Deployment.Current.Dispatcher.BeginInvoke(() => { DownloadImage(Image, response.ResponseUri.AbsoluteUri, _imageWidth, _imageHeight, this.cbImageLoaded); });
+                    Deployment.Current.Dispatcher.BeginInvoke(() => { DownloadImage(Image, response.ResponseUri.AbsoluteUri, _imageWidth, _imageHeight, this.cbImageLoaded); response.Close(); });
                     return;
                 }
                 Stream stream = response.GetResponseStream();
@@ -196,6 +209,7 @@ namespace CyreZo
                             }
                             DequeueLoader(stream2, _imageUrlOriginal, _imageUrl);
                         }
+                        response.Close();
                         stream = null;
                         response = null;
                         // force Garbage Collector to free up memory
@@ -203,6 +217,7 @@ namespace CyreZo
 
                         MainPage.Log("Image loaded: " + _imageUrl);
                         _loading = false;
+                        _imageUrlOriginal = null;
                         if (_shouldDispose)
                             this.Dispose();
                     });
@@ -211,6 +226,17 @@ namespace CyreZo
             catch (Exception err)
             {
                 MainPage.Log("ImageLoad exception: " + err.Message + ". for url: " + _imageUrl);
+                // The queue entry goes too, so a later load of the address starts anew
+                string imageUrlOriginal = _imageUrlOriginal;
+                string imageUrl = _imageUrl;
+                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                {
+                    lock (_queue)
+                    {
+                        DequeueLoader(new MemoryStream(), imageUrlOriginal, imageUrl);
+                    }
+                });
+                _imageUrlOriginal = null;
                 _loading = false;
                 if (_shouldDispose)
                     this.Dispose();

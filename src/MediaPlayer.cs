@@ -126,15 +126,19 @@ namespace CyreZo
 
 					try
 					{
-						HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(result);
-						uri = new Uri(response.Headers["Location"]);
+						using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(result))
+						{
+							uri = new Uri(response.Headers["Location"]);
+						}
 					}
 					catch (Exception)
 					{ }
 
 					Deployment.Current.Dispatcher.BeginInvoke(delegate()
 					{
-						_media.Source = uri;
+						// A lookup that ends after the user moved to another song is dropped
+						if (songUrl == _songsList[_songIndex].SongURL)
+							_media.Source = uri;
 					});
 
 				}, request);
@@ -263,6 +267,7 @@ namespace CyreZo
 				btn.IconUri = new Uri(ButtonIconUri, UriKind.Relative);
 			}
 			if (Handler != null) btn.Click += Handler;
+			_mainPage.ApplicationBar.Buttons.Add(btn);
 		}
 
 		public void Play()

@@ -46,9 +46,9 @@ namespace CyreZo
         }
 
         /// <summary>
-        /// Any failure, such as a missing manifest or an unreadable resource, is swallowed.
-        /// RunWorkerCompleted then fires without an Error, even though only some of the files may
-        /// have been copied.
+        /// Any failure, such as a missing manifest or an unreadable resource, removes the root page,
+        /// so the next launch copies the missing files again, and reaches RunWorkerCompleted as its
+        /// Error.
         /// </summary>
         private static void LoadWebResources_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -59,6 +59,8 @@ namespace CyreZo
             }
             catch (Exception)
             {
+                RemoveFile("www/index.html");
+                throw;
             }
         }
 
@@ -124,6 +126,7 @@ namespace CyreZo
                             {
                                 var sr = new StreamReader(streamResourceInfo.Stream);
                                 string data = sr.ReadToEnd();
+                                sr.Close();
                                 string nativeComScriptTag = "nativecom.js";
                                 // Any index.html other than the root one gets a "../../" prefix,
                                 // so the path resolves two folders up. For example,
@@ -160,6 +163,7 @@ namespace CyreZo
                             {
                                 var sr = new StreamReader(streamResourceInfo.Stream);
                                 string data = sr.ReadToEnd();
+                                sr.Close();
                                 // The assignment is appended at the end, so it takes effect after
                                 // any assignment to PLATFORM or DEVICE earlier in the file.
                                 data = data + "\r\nPLATFORM = platformEnum.nativeApp; DEVICE=deviceTypeEnum.winPhone;";
@@ -378,8 +382,8 @@ namespace CyreZo
         /// <summary>
         /// Looks up an image in the local cache only and never downloads it. The path is Images
         /// plus the hash of the URL, the same name SaveImageFromStream writes, so the same URL
-        /// always maps to the same file. Returns null on a cache miss or when reading the file
-        /// throws.
+        /// always maps to the same file. Returns null on a cache miss or when reading or decoding
+        /// the file throws.
         /// </summary>
         public static BitmapImage LoadImageFromURL(string ImageURL)
         {
@@ -416,14 +420,12 @@ namespace CyreZo
                 MemoryStream imgStream = new MemoryStream();
                 imgStream.Write(pixelArray, 0, pixelArray.Length);
                 imgStream.Seek(0, SeekOrigin.Begin);
-                // The image is created before SetSource, so if decoding throws, the catch returns
-                // this empty BitmapImage instead of null.
                 bitmapImg= new BitmapImage();
                 bitmapImg.SetSource(imgStream);
             }
             catch (Exception e)
             {
-                
+                bitmapImg = null;
             }
             return bitmapImg;
         }

@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 namespace CyreZo.Tests
@@ -12,7 +15,7 @@ namespace CyreZo.Tests
         const string Events = "1002937d-8b19-40de-9df5-ba0d1ea2fbb2";
         const string Reviews = "7a2641b0-ceb2-48d6-b715-344198c73dd3";
 
-        const string Songs = "notify PageCommand;p1;renderFeeds;{'albumTitle':'Album','feedsList':[{'id':1,'title':'Song A','url':'http://127.0.0.1:9/a.mp3','composer':'Bach'},{'id':2,'title':'Song B'},{'id':3,'title':'Song C','url':'http://127.0.0.1:9/c.mp3'}]}\n";
+        const string Songs = "notify PageCommand;p1;renderFeeds;{'albumTitle':'Album','feedsList':[{'id':1,'title':'Song A','url':'http://127.0.0.1:9/a.mp3','composer':'Bach'},{'id':2,'title':'Song B','lyricist':null},{'id':3,'title':'Song C','url':'http://127.0.0.1:9/c.mp3'}]}\n";
         const string EventTabs = "notify PageCommand;p1;renderTabs;{'tabsList':['Concerts','Talks','Films']}\nnotify PageCommand;p1;renderFeeds;{'tabIndex':0,'feedsList':[{'id':1,'title':'Gig','location':'Hall','venue':{'location':'Main St','lat':32.1,'long':34.8}},{'id':2,'title':'Gig 2'},{'id':3,'title':'Gig 3'}]}\n";
         const string ReviewFeeds = "notify PageCommand;p1;renderFeeds;{'tabIndex':1,'layoutType':'ReviewsTemplate','item':{'reviewsText':'12 reviews','rating':3.5,'items':[{'description':'Good','link':'http://example.com/r1','reviewer':{'name':'Ann'}},{'description':'Plain','reviewer':{'name':'Bob'}}]}}\n";
 
@@ -63,6 +66,58 @@ namespace CyreZo.Tests
             string[] screens = Screens(output);
             Assert.Contains("MediaSmallBarSongName \"Song C\"", screens[1]);
             Assert.Contains("SongName \"Song C\"", screens[2]);
+        }
+
+        [Fact]
+        public void ALookupThatEndsAfterTheNextSongStartedDoesNotReplaceIt()
+        {
+            TcpListener port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string address = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            bool slowAnswered = false;
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add(address);
+            server.Start();
+            // Answers the slow song's lookup only after the fast one's, each with an empty 200.
+            new Thread(delegate()
+            {
+                try
+                {
+                    HttpListenerContext slow = server.GetContext();
+                    server.GetContext().Response.Close();
+                    Thread.Sleep(300);
+                    slow.Response.Close();
+                    slowAnswered = true;
+                }
+                catch (System.Exception)
+                {
+                }
+            }).Start();
+            string output;
+            try
+            {
+                output = Run(Audio, "notify PageCommand;p1;renderFeeds;{'feedsList':[{'id':1,'title':'Slow','url':'" + address + "slow.mp3'},{'id':2,'title':'Fast','url':'" + address + "fast.mp3'}]}\ntap Slow\nwait 1200\ntap MediaNextButton\nwait 2000\nscreen");
+            }
+            finally
+            {
+                server.Close();
+            }
+
+            Assert.True(slowAnswered);
+            Assert.Contains("MediaElement MediaPlay Play " + address + "fast.mp3", output);
+            Assert.DoesNotContain("Play " + address + "slow.mp3", output);
+            Assert.Contains("MediaSmallBarSongName \"Fast\"", output);
+        }
+
+        [Fact]
+        public void APhotoThatFailsToLoadSaysSoEachTimeTheGalleryOpens()
+        {
+            string output = Run(Photos, "notify PageCommand;p1;renderFeeds;{'feedsList':[{'title':'One','smallImage':'/Images/Camera.png','largeImage':'http://127.0.0.1:9/one.png'}]}\ntap /Images/Camera.png\nwait 1500\nscreen\nback\nwait 1000\ntap /Images/Camera.png\nwait 1500\nscreen");
+
+            string[] screens = Screens(output);
+            Assert.Contains("TextBlock \"Failed to load image\"", screens[1]);
+            Assert.Contains("TextBlock \"Failed to load image\"", screens[2]);
         }
 
         [Fact]
