@@ -295,7 +295,7 @@ namespace CyreZo.Pages
 			MoreButtonVisibility = Text.Length > MAX_CHARS_IN_DESCRIPTION || DescriptionText.Length > MAX_CHARS_IN_DESCRIPTION ?
 					Visibility.Visible : Visibility.Collapsed;
 
-			object[] dataItemList = itemData["list"] as object[];
+			object[] dataItemList = itemData.ContainsKey("list") ? itemData["list"] as object[] : null;
 			if (dataItemList != null)
 			{
 				ItemsModels = new Collection<AboutUsItemModel>();

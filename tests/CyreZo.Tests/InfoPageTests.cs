@@ -55,6 +55,14 @@ namespace CyreZo.Tests
         }
 
         [Fact]
+        public void AboutUsWithoutEntriesShowsItsText()
+        {
+            string output = Page(AboutUs, "notify PageCommand;p1;renderFeeds;{\"item\":{\"aboutUsName\":\"Acme\",\"about\":\"We make things.\"}}\nscreen", "--fresh");
+
+            Assert.Contains("TextBlock \"We make things.\"", output);
+        }
+
+        [Fact]
         public void ContactUsShowsItsRowsOpensTheirTargetsAndKeepsTheDataForTheNextStart()
         {
             string output = Page(ContactUs, "notify PageCommand;p1;renderData;{\"text_header\":\"Acme\",\"url\":\"http://acme.example\",\"email\":\"a@b.com\",\"phone_number\":\"555\",\"fax_number\":\"556\",\"address\":\"1 Main St\",\"address_lat\":32.5,\"address_lng\":34.75}\n"
