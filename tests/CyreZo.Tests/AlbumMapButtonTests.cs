@@ -94,5 +94,16 @@ namespace CyreZo.Tests
             Assert.Contains("PhoneCallTask.Show PhoneNumber=555-0100", output);
             Assert.DoesNotContain("\"Fax\"", output);
         }
+
+        [Fact]
+        public void ButtonsAndHtmlPagesTakeACommandWithoutParametersAndAreNotAskedToLoadAgain()
+        {
+            string output = AppTests.Run("notify createApp;{\"header\":{\"type\":0,\"content\":\"Hello\"},\"pages\":[{\"icon\":\"\",\"label\":\"Page\",\"type\":\"ec79d314-f6aa-f396-a651-3f9b3344dd99\",\"id\":\"p1\"},"
+                + "{\"icon\":\"\",\"label\":\"Html\",\"type\":\"27f91d0a-42c0-48fa-90a8-7138641ddecf\",\"id\":\"p2\"}]}\nnotify BrowserAcceptsCommands;\nwait 3000\n"
+                + "notify PageCommand;p1;share\nnotify PageCommand;p2;share\nscreen\nselect Html\nwait 1600\nselect Page\nwait 1600", "--fresh");
+
+            Assert.Contains("conduit_fireEventForPage(\"pageSelected\", \"p1\")", output);
+            Assert.DoesNotContain("pageSelected", output.Substring(output.LastIndexOf("PhoneApplicationFrame")));
+        }
     }
 }

@@ -69,6 +69,15 @@ namespace CyreZo.Tests
         }
 
         [Fact]
+        public void ShowTabDataWithoutParametersBringsBackTheOnlyTabsSavedFeeds()
+        {
+            string[] s = Screens(Feed, "p1", "notify BrowserAcceptsCommands;\nnotify PageCommand;p1;renderTabs;{\"tabsList\":[\"Only\"]}\n" + Two + "tap Only\nwait 2500\nnotify PageCommand;p1;renderFeeds;Failure\nnotify PageCommand;p1;showTabData\nwait 1000\nscreen", "--fresh");
+
+            Assert.Contains("PivotItem \"Only\"", s[1]);
+            Assert.Contains("TextBlock \"First\"", s[1]);
+        }
+
+        [Fact]
         public void ShareFromDetailsQueuesTheServiceAndTheItemsShareInfoAndBackClosesIt()
         {
             string[] s = Screens(Feed, "p1", Two + "tap First\nwait 1500\ntap share\nscreen\ntap Twitter\nnotify BrowserAcceptsCommands;\nwait 3000\nback\ntap share\nscreen", "--fresh");
