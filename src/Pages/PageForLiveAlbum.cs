@@ -498,6 +498,7 @@ namespace CyreZo.Pages
                     byte[] byteBuffer = Convert.FromBase64String(imageData);
                     MemoryStream stream = new MemoryStream(byteBuffer, 0, byteBuffer.Length);
                     stream.Write(byteBuffer, 0, byteBuffer.Length);
+                    stream.Seek(0, SeekOrigin.Begin);
                     BitmapImage src = new BitmapImage();
                     src.SetSource(stream);
                     postImage.Source = src;
