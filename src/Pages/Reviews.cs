@@ -78,6 +78,7 @@ namespace CyreZo.Pages
 
                 ReviewsItem ri = new ReviewsItem();
                 ri.ItemTitle = (string)_tabsArray.GetValue(i);
+                ri.ItemRichTextLinkHandler = link_Click;
                 _reviewsItems.Add(ri);
             }
 
