@@ -124,6 +124,7 @@ namespace CyreZo.Pages
             CUwebsiteTitle.Visibility = Visibility.Collapsed;
             CUwebsite.Visibility = Visibility.Collapsed;
             String url = null;
+            _url = null;
             if (item.ContainsKey("url"))
                 url = (string)item["url"];
 
@@ -204,7 +205,9 @@ namespace CyreZo.Pages
 
             CUAddressTitle.Visibility = Visibility.Collapsed;
             CUAddress.Visibility = Visibility.Collapsed;
+            CUAddress.MouseLeftButtonUp -= ContactUsAddress_Clicked;
             _address = null;
+            _hasGeoCoordinates = false;
 
             if (item.ContainsKey("address"))
                 _address = (string)item["address"];

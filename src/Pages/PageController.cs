@@ -459,7 +459,7 @@ namespace CyreZo.Pages
 
             RunWorkerCompletedEventHandler completedEvent = (s, e) =>
             {
-                if (e.Result != null)
+                if (e.Result != null && _pivot != null)
                 {
                     PivotItem tabItem = _pivot.Items[tabIndex] as PivotItem;
                     if (Utils.IsLoadingContent(tabItem.Content) || tabItem.Content == null)

@@ -150,7 +150,7 @@ namespace CyreZo.Pages
                         model.UserName = "by " + model.UserName;
                     }
 
-                    model.UserImage = Utils.GetURLFromData(publishedBy, "image", null).Replace("https:", "http:");
+                    model.UserImage = Utils.GetURLFromData(publishedBy, "image", "").Replace("https:", "http:");
                     model.UserComment = Utils.GetStringFromData(feedItem, "comment", null);
                     model.ImageTime = Utils.GetStringFromData(feedItem, "timeAgo", null);
                     liveItems.Add(model);
@@ -175,7 +175,8 @@ namespace CyreZo.Pages
 
                 object[] feedItems = (object[])data["items"];
                 Collection<string> urlImages = new Collection<string>();
-                urlImages.Add(this._GetImage((IDictionary<string, object>)feedItems[0], 420));
+                if (feedItems.Length > 0)
+                    urlImages.Add(this._GetImage((IDictionary<string, object>)feedItems[0], 420));
                 int width = 60;
                 for (int i = 1; i < 8 && i < feedItems.Length; i++)
                 {
@@ -313,7 +314,7 @@ namespace CyreZo.Pages
                         imagesURL.Add(item.Image);
                     }
                     _ShowPhotoGallery(toPage, imagesURL, selIndex);
-                    if (cbAnimationCompleted != null) cbAnimationCompleted(s, e);
+                    if (cbAnimationCompleted != null) cbAnimationCompleted(s, e2);
                 };
                 animatePagesGoTo(fromPage, toPage, cb);
             };
