@@ -459,7 +459,7 @@ namespace CyreZo.Pages
 
             RunWorkerCompletedEventHandler completedEvent = (s, e) =>
             {
-                if (e.Result != null)
+                if (e.Result != null && _pivot != null)
                 {
                     PivotItem tabItem = _pivot.Items[tabIndex] as PivotItem;
                     if (Utils.IsLoadingContent(tabItem.Content) || tabItem.Content == null)
@@ -777,6 +777,8 @@ namespace CyreZo.Pages
 
         public override bool ProcessCommand(string command)
         {
+            if (command.IndexOf(';') < 0)
+                command += ";";
             int idx = command.IndexOf(';');
             String data = command.Substring(idx + 1);
             command = command.Substring(0, idx);
