@@ -338,6 +338,8 @@ namespace CyreZo
             try
             {
                 string val = e.Value;
+                if (val.IndexOf(';') < 0)
+                    val += ";";
                 int h = val.IndexOf(';');
                 string argsStr = val.Substring(h + 1);
                 val = val.Substring(0, h);

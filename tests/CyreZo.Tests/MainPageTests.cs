@@ -92,7 +92,7 @@ namespace CyreZo.Tests
         [Fact]
         public void QueuedPageCommandsWaitForTheBrowserAndThenGoOneASecond()
         {
-            string output = Run(CreateApp(Shop, Page("News"), Page("Offers")) + "wait 1600\nselect Offers\nwait 1600\nnotify sendMessage;appbase:accepts\nnotify BrowserAcceptsCommands;\nwait 1500\nnotify sendMessage;appbase:later", "--fresh");
+            string output = Run(CreateApp(Shop, Page("News"), Page("Offers")) + "wait 1600\nselect Offers\nwait 1600\nnotify sendMessage;appbase:accepts\nnotify BrowserAcceptsCommands\nwait 1500\nnotify sendMessage;appbase:later", "--fresh");
 
             Assert.Contains("(\"accepts\", \"appbase\")|InvokeScript web_appbase conduit_fireEventForPage(\"pageSelected\", \"News\")|InvokeScript web_appbase msgReceiverEventListener(\"later\", \"appbase\")|InvokeScript web_appbase conduit_fireEventForPage(\"pageSelected\", \"Offers\")|", output);
         }
