@@ -22,6 +22,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -169,8 +170,15 @@ namespace PhoneHost
         static void Wait(TimeSpan time)
         {
             _loop.RunFor(time);
-            _loop.WaitForOperations(TimeSpan.FromSeconds(10));
-            _loop.RunPending();
+            // What a worker posted may start another worker, as a page reads its saved files one
+            // after another: those finish too, within the same ten seconds.
+            Stopwatch waited = Stopwatch.StartNew();
+            do
+            {
+                _loop.WaitForOperations(TimeSpan.FromSeconds(10) - waited.Elapsed);
+                _loop.RunPending();
+            }
+            while (_loop.Busy && waited.Elapsed < TimeSpan.FromSeconds(10));
         }
 
         static void Tap(string target, TextWriter output)

@@ -85,6 +85,11 @@ namespace System.Windows.Threading
             Interlocked.Decrement(ref _operations);
         }
 
+        internal bool Busy
+        {
+            get { return Volatile.Read(ref _operations) > 0; }
+        }
+
         // Waits, at most for the given time, until the app's background operations have finished:
         // on the phone they end with the app, here they would outlive it in the same process.
         internal void WaitForOperations(TimeSpan most)
