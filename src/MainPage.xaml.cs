@@ -291,6 +291,9 @@ namespace CyreZo
 
         void pageCommand(string pageId, string command)
         {
+            // a command sent without parameters still gets the separator each page splits on
+            if (command.IndexOf(';') < 0)
+                command += ";";
             try
             {
                 PageItem pi = null;

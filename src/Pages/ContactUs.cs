@@ -305,8 +305,6 @@ namespace CyreZo.Pages
 
         public override bool ProcessCommand(string command)
         {
-            if (command.IndexOf(';') < 0)
-                command += ";";
             int p = command.IndexOf(';');
             string dataStr = command.Substring(p + 1);
             command = command.Substring(0, p);

@@ -114,8 +114,6 @@ namespace CyreZo.Pages
 
         public override bool ProcessCommand(String command)
         {
-            if (command.IndexOf(';') < 0)
-                command += ";";
             int paramIndex = command.IndexOf(';');
             string param = command.Substring(paramIndex + 1);
             command = (command.Substring(0, paramIndex));

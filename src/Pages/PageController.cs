@@ -777,8 +777,6 @@ namespace CyreZo.Pages
 
         public override bool ProcessCommand(string command)
         {
-            if (command.IndexOf(';') < 0)
-                command += ";";
             int idx = command.IndexOf(';');
             String data = command.Substring(idx + 1);
             command = command.Substring(0, idx);

@@ -430,8 +430,6 @@ namespace CyreZo.Pages
         public override bool ProcessCommand(string command)
         {
             bool result = true;
-            if (command.IndexOf(';') < 0)
-                command += ";";
             int pos = command.IndexOf(';');
             string strParams = command.Substring(pos + 1);
             command = command.Substring(0, pos);

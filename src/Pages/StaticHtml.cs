@@ -90,8 +90,6 @@ namespace CyreZo.Pages
             // commandName;argumets...
             // We need to split the command string to commandName and arguments:
 
-            if (command.IndexOf(';') < 0)
-                command += ";";
             int n = command.IndexOf(';');
             string arguments = command.Substring(n + 1);
             command = command.Substring(0, n);
