@@ -220,8 +220,8 @@ namespace CyreZo.Pages
 
                 if (item.ContainsKey("address_lat") && item.ContainsKey("address_lng"))
                 {
-                    _addressLat = (decimal)item["address_lat"];
-                    _addressLng = (decimal)item["address_lng"];
+                    _addressLat = Convert.ToDecimal(item["address_lat"]);
+                    _addressLng = Convert.ToDecimal(item["address_lng"]);
                     _hasGeoCoordinates = true;
 
                     CUAddress.MouseLeftButtonUp -= ContactUsAddress_Clicked;

@@ -13,7 +13,8 @@
  *   back          the hardware Back key
  *   wait MS       MS milliseconds pass on the UI loop, then the app's workers finish and what
  *                 they posted runs
- *   screen        prints the tree under RootVisual (names, texts, Collapsed, backgrounds, Busy),
+ *   screen        prints the tree under RootVisual (names, texts, Collapsed, backgrounds, Busy,
+ *                 a map's centre),
  *                 then the shown application bar's buttons
  *   #...          a comment
  * Options: --fresh starts as a new install; --query 'a=1&b=2' adds a query to the start page's Uri.
@@ -23,6 +24,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -37,6 +39,7 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using Microsoft.Devices.Sensors;
 using Microsoft.Phone.Controls;
+using Microsoft.Phone.Controls.Maps.Core;
 using Microsoft.Phone.Shell;
 
 namespace PhoneHost
@@ -331,6 +334,11 @@ namespace PhoneHost
             if (element is ProgressBar && ((ProgressBar)element).IsIndeterminate)
             {
                 line += " Busy";
+            }
+            MapBase map = element as MapBase;
+            if (map != null && map.Center != null)
+            {
+                line += " Center=" + map.Center.Latitude.ToString(CultureInfo.InvariantCulture) + "," + map.Center.Longitude.ToString(CultureInfo.InvariantCulture);
             }
             output.WriteLine(line);
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)

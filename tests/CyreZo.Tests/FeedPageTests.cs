@@ -97,7 +97,7 @@ namespace CyreZo.Tests
             Assert.Contains("Button Name=ShowOnMapButton Collapsed", s[1]);
             Assert.Contains("TextBlock Name=DetailsTitle \"Trip\"", s[2]);
             Assert.Contains("Button Name=ShowOnMapButton\n", s[2]);
-            Assert.Contains("Map Name=BingMap\n            Pushpin\n              TextBox \"Trip\"", s[3]);
+            Assert.Contains("Map Name=BingMap Center=32.1,34.8\n            Pushpin\n              TextBox \"Trip\"", s[3]);
         }
 
         [Fact]

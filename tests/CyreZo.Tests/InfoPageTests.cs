@@ -66,16 +66,21 @@ namespace CyreZo.Tests
         public void ContactUsShowsItsRowsOpensTheirTargetsAndKeepsTheDataForTheNextStart()
         {
             string output = Page(ContactUs, "notify PageCommand;p1;renderData;{\"text_header\":\"Acme\",\"url\":\"http://acme.example\",\"email\":\"a@b.com\",\"phone_number\":\"555\",\"fax_number\":\"556\",\"address\":\"1 Main St\",\"address_lat\":32.5,\"address_lng\":34.75}\n"
-                + "screen\ntap ContactUsSite\nback\ntap email\ntap ContactUsPhone\ntap show map\nscreen", "--fresh");
+                + "screen\ntap ContactUsSite\nback\ntap email\ntap ContactUsPhone\ntap show map\nscreen\nwait 1300\nback\nwait 1300\n"
+                + "notify PageCommand;p1;renderData;{\"text_header\":\"Grid\",\"phone_number\":\"557\",\"address\":\"1 Grid Ave\",\"address_lat\":40,\"address_lng\":-74}\n"
+                + "tap phone call\ntap show map\nscreen", "--fresh");
 
             Assert.Contains("TextBlock Name=ContactUsFax \"556\"\n", output);
             Assert.Contains("Navigate externalBrowser http://acme.example", output);
             Assert.Contains("EmailComposeTask.Show To=a@b.com", output);
             Assert.Contains("PhoneCallTask.Show PhoneNumber=555 DisplayName=Acme", output);
             Assert.Contains("TextBox \"Acme\n1 Main St\"", output);
+            Assert.Contains("Map Name=BingMap Center=32.5,34.75\n", output);
+            Assert.Contains("PhoneCallTask.Show PhoneNumber=557 DisplayName=Grid", output);
+            Assert.Contains("Map Name=BingMap Center=40,-74\n", output);
 
             output = AppTests.Run("wait 2000\nscreen");
-            Assert.Contains("TextBlock Name=ContactUsAddress \"1 Main St\"\n", output);
+            Assert.Contains("TextBlock Name=ContactUsAddress \"1 Grid Ave\"\n", output);
         }
 
         [Fact]
