@@ -85,13 +85,13 @@ namespace CyreZo.Commands
 				// not handled twice.
 				_txtEmail.GotFocus -= new RoutedEventHandler(txtBox_GotFocus);
 				_txtEmail.GotFocus += new RoutedEventHandler(txtBox_GotFocus);
-				_txtEmail.LostFocus -= new RoutedEventHandler(txtBo_LostFocus);
-				_txtEmail.LostFocus += new RoutedEventHandler(txtBo_LostFocus);
+				_txtEmail.LostFocus -= new RoutedEventHandler(txtBox_LostFocus);
+				_txtEmail.LostFocus += new RoutedEventHandler(txtBox_LostFocus);
 				
 				_txtAppCode.GotFocus -= new RoutedEventHandler(txtBox_GotFocus);
 				_txtAppCode.GotFocus += new RoutedEventHandler(txtBox_GotFocus);
-				_txtAppCode.LostFocus -= new RoutedEventHandler(txtBo_LostFocus);
-				_txtAppCode.LostFocus += new RoutedEventHandler(txtBo_LostFocus);
+				_txtAppCode.LostFocus -= new RoutedEventHandler(txtBox_LostFocus);
+				_txtAppCode.LostFocus += new RoutedEventHandler(txtBox_LostFocus);
 
 				_btnSignIn.Click -= new RoutedEventHandler(btnSignIn_Click);
 				_btnSignIn.Click += new RoutedEventHandler(btnSignIn_Click);
@@ -149,7 +149,7 @@ namespace CyreZo.Commands
 		/// On losing focus the stored border comes back, and the text is always set to white,
 		/// whatever the theme.
 		/// </summary>
-		private void txtBo_LostFocus(object sender, RoutedEventArgs e)
+		private void txtBox_LostFocus(object sender, RoutedEventArgs e)
 		{
 			TextBox box = sender as TextBox;
 

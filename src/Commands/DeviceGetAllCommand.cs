@@ -20,13 +20,13 @@ namespace CyreZo.Commands
 
             // BitConverter.ToString turns the ID bytes into hyphen-joined hex pairs, so {0x0A,
             // 0xFF} becomes "0A-FF".
-            var diceIDBytes = (byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId");
+            var deviceIdBytes = (byte[])DeviceExtendedProperties.GetValue("DeviceUniqueId");
             CallbackArgs = new string[5]
                         {
                             "Windows Phone 7",
                             DeviceExtendedProperties.GetValue("DeviceFirmwareVersion").ToString(),
                             DeviceExtendedProperties.GetValue("DeviceName").ToString(),
-                            BitConverter.ToString(diceIDBytes),
+                            BitConverter.ToString(deviceIdBytes),
                             "en"
                         };
         }

@@ -23,7 +23,7 @@ namespace CyreZo.Commands
 		#region Members
 		public event EventHandler<PhoneGapCommand> OnCommandCompleted;
 		private MainPage _owner;
-		private string _URLChnagedHandler = null;
+		private string _URLChangedHandler = null;
 		private string _linkClosedHandler = null;
 		private bool _linkClosed = false;
 		private WebBrowser _web;
@@ -59,7 +59,7 @@ namespace CyreZo.Commands
 			{
 				// Every navigation sends its absolute URI as the single callback argument.
 				CallbackArgs = new string[1] { e.Uri.AbsoluteUri };
-				SendAsyncResponse(_URLChnagedHandler);
+				SendAsyncResponse(_URLChangedHandler);
 				_owner.ShowProgress(false, null, true);
 			}
 		}
@@ -136,7 +136,7 @@ namespace CyreZo.Commands
 			{
 				successCallback = args[1];
 				errorCallback = args[2];
-				_URLChnagedHandler = args[3];
+				_URLChangedHandler = args[3];
 				_linkClosedHandler = args[4];
 			}
 			else if (args.Length == 2)

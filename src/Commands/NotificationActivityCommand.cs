@@ -10,9 +10,9 @@ namespace CyreZo.Commands
 	{
 		private MainPage owner = null;
 
-		public NotificationActivityCommand(MainPage owerPage)
+		public NotificationActivityCommand(MainPage ownerPage)
 		{
-			owner = owerPage;
+			owner = ownerPage;
 		}
 
 		private void Start(String message)

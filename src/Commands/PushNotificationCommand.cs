@@ -186,17 +186,17 @@ namespace CyreZo.Commands {
 				if (c.ContainsKey(PUSH_DATA_PARAM))
 				{
 					string s = c[PUSH_DATA_PARAM];
-					string[] schemere = s.Split('?');
+					string[] uriParts = s.Split('?');
 
-					if (schemere.Length >= 2)
+					if (uriParts.Length >= 2)
 					{
 
-						string[] pairs = schemere[1].Split('&');
+						string[] pairs = uriParts[1].Split('&');
 
 						foreach (string pair in pairs)
 						{
-							string[] itens = pair.Split('=');
-							data[itens[0]] = (itens.Length > 1 ? itens[1] : "");
+							string[] keyValue = pair.Split('=');
+							data[keyValue[0]] = (keyValue.Length > 1 ? keyValue[1] : "");
 						}
 					}
 				}
