@@ -12,8 +12,8 @@ namespace CyreZo.Commands
         /// <summary>
         /// Executes Watcher events loop (for repeating events and return, use SendAsyncResponse)  
         /// </summary>
-        /// <param name="native">Reference to watcher object </param>
+        /// <param name="watchers">Reference to watcher object </param>
         /// <param name="args">Command arguments</param>
-        void WatcherExecute(ref Watchers native, params string[] args);
+        void WatcherExecute(ref Watchers watchers, params string[] args);
     }
 }

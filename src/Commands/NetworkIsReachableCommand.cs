@@ -1,7 +1,7 @@
 /*
  * Checks whether a URL can be fetched and reports a code. It sends 0 when the network is off, the
  * URL is malformed or the download fails. It sends 2 when the download succeeds over Wi-Fi and 1
- * when it succeeds over any other interface. Execute starts the download, and UpdateCheckCompleted
+ * when it succeeds over any other interface. Execute starts the download, and DownloadCompleted
  * sends the code to the callback named in args[1].
  */
 using System;
@@ -41,11 +41,11 @@ namespace CyreZo.Commands
 			if (NetworkInterface.GetIsNetworkAvailable())
 			{
 				//Use the DownloadStringAsync since the file is small
-				WebClient checkForUpdate = new WebClient();
-				checkForUpdate.DownloadStringCompleted += new DownloadStringCompletedEventHandler(UpdateCheckCompleted);
+				WebClient client = new WebClient();
+				client.DownloadStringCompleted += new DownloadStringCompletedEventHandler(DownloadCompleted);
 				try
 				{
-					checkForUpdate.DownloadStringAsync(new Uri(args[0]));
+					client.DownloadStringAsync(new Uri(args[0]));
 				}
 				catch (UriFormatException)
 				{
@@ -64,7 +64,7 @@ namespace CyreZo.Commands
 			}
 		}
 
-		void UpdateCheckCompleted(object sender, DownloadStringCompletedEventArgs e)
+		void DownloadCompleted(object sender, DownloadStringCompletedEventArgs e)
 		{
 			int reachable = 0;
 			//This means that the request succeeded

@@ -48,10 +48,10 @@ namespace CyreZo.Commands
 				title = args[2];
 				// Labels are split on commas, so "OK,Cancel" gives two buttons. Any exception,
 				// such as missing arguments or template parts, is swallowed and no dialog appears.
-				string[] jsonArrayButtons = args[3].Split(',');
+				string[] buttonLabels = args[3].Split(',');
 				DataTemplate resource = _owner.Resources["AlertDialog"] as DataTemplate;
 				_dialog = resource.LoadContent() as FrameworkElement;
-				_UpdateDialog(_dialog, title, message, jsonArrayButtons);
+				_UpdateDialog(_dialog, title, message, buttonLabels);
 				_owner.ShowDialog(_dialog);
 			}
 			catch
