@@ -134,7 +134,7 @@ namespace CyreZo.Commands
 			// 255,255,255,255) focused text turns white, and on any other background it turns
 			// black.
 			SolidColorBrush background = (Application.Current.Resources["PhoneBackgroundBrush"] as SolidColorBrush);
-			if (background.Color == Color.FromArgb(255, 255, 255, 255))  // WHITE BACKGROUND FOR DEVICE 
+			if (background.Color == Colors.White)  // WHITE BACKGROUND FOR DEVICE 
 			{
 				box.Foreground = new SolidColorBrush(Colors.White);
 			}
