@@ -25,7 +25,7 @@ namespace CyreZo.Commands
 
 		private void showSharePage(string HeaderTitle, string Title, string Time, string Text, string ImageUrl, string Comment, string PostButtonText)
 		{
-			FrameworkElement share = MainPage.PagesNavigator.GoTo("SharePage", null) as FrameworkElement;
+			FrameworkElement share = MainPage.PagesNavigator.GoTo("SharePage", null);
 			if (share == null)
 				throw new Exception("Unable to load share page");
 
