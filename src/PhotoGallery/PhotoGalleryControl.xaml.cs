@@ -43,7 +43,7 @@ namespace CyreZo.PhotoGallery
             galleryProjection = Gallery.Projection as PlaneProjection;
         }
 
-        private void loadImage(string imageUrl)
+        private void createImage(string imageUrl)
         {
             Image img = new Image();
             img.Stretch = Stretch.Uniform;
@@ -134,7 +134,7 @@ namespace CyreZo.PhotoGallery
                     textBlock.Visibility = Visibility.Collapsed;
                     _imagesBackgrounds.Add(textBlock);
                     Gallery.Children.Add(textBlock);
-                    loadImage(item);
+                    createImage(item);
                     offset += ActualWidth;
                 }
             }
@@ -165,7 +165,7 @@ namespace CyreZo.PhotoGallery
         private void scrollToCurrentImage(int step)
         {
             _curOffset = -step * ActualWidth;
-            DoubleAnimation DoubleAnimation1 = new DoubleAnimation()
+            DoubleAnimation animation = new DoubleAnimation()
             {
                 EasingFunction = new QuadraticEase() { EasingMode = EasingMode.EaseInOut },
                 Duration = TimeSpan.FromMilliseconds(400),
@@ -173,13 +173,13 @@ namespace CyreZo.PhotoGallery
                 To = _curOffset
             };
 
-            Storyboard sb1 = new Storyboard();
-            Storyboard.SetTarget(DoubleAnimation1, galleryProjection);
-            Storyboard.SetTargetProperty(DoubleAnimation1,
+            Storyboard sb = new Storyboard();
+            Storyboard.SetTarget(animation, galleryProjection);
+            Storyboard.SetTargetProperty(animation,
                 new PropertyPath(PlaneProjection.LocalOffsetXProperty));
-            sb1.Children.Add(DoubleAnimation1);
-            sb1.Begin();
-            sb1.Completed += new EventHandler(sb_Completed);
+            sb.Children.Add(animation);
+            sb.Begin();
+            sb.Completed += new EventHandler(sb_Completed);
         }
 
         void sb_Completed(object sender, EventArgs e)
