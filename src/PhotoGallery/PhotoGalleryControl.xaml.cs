@@ -276,11 +276,11 @@ namespace CyreZo.PhotoGallery
                 return;
 
             FrameworkElement parent = Gallery.Parent as FrameworkElement;
-            if (Gallery.Width == 3 * parent.ActualWidth && this.ActualHeight == _lastHeight)
+            if (Gallery.Width == MAX_PHOTOS_TO_DISPLAY * parent.ActualWidth && this.ActualHeight == _lastHeight)
                 return;
 
             _lastHeight = this.ActualHeight;
-            Gallery.Width = 3 * parent.ActualWidth;
+            Gallery.Width = MAX_PHOTOS_TO_DISPLAY * parent.ActualWidth;
  
             scrollToCurrentImage(0);
         }
