@@ -121,7 +121,6 @@ namespace CyreZo.PhotoGallery
 
             _images = new Collection<Image>();
             _imagesBackgrounds = new Collection<TextBlock>();
-            double offset = 0;
             foreach (string item in _itemsSource)
             {
                 if (!String.IsNullOrEmpty(item))
@@ -135,7 +134,6 @@ namespace CyreZo.PhotoGallery
                     _imagesBackgrounds.Add(textBlock);
                     Gallery.Children.Add(textBlock);
                     createImage(item);
-                    offset += ActualWidth;
                 }
             }
             _curIndex = 0;
@@ -145,7 +143,7 @@ namespace CyreZo.PhotoGallery
 
         private void showCurrentImages()
         {
-            int countRemove = 1 + 1;
+            int countRemove = 2;
             if (_curIndex > countRemove - 1)
             {
                 removeImageFromGallery(_curIndex - countRemove);
