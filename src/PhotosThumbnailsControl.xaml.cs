@@ -213,7 +213,7 @@ namespace CyreZo
         if (SelectionChanged != null)
         {
             SelectionChangedEventArgs args = new SelectionChangedEventArgs(
-                new List<int>() as IList, new List<int>() { _selectedIndex } as IList);
+                new List<int>(), new List<int>() { _selectedIndex });
             
             SelectionChanged(this, args);
         }

@@ -41,7 +41,7 @@ using System.Windows;
                     // source it begins at TranslateX 490.
                     toElement.RenderTransform = new CompositeTransform
                     {
-                        TranslateX = ((FrameworkElement)fromElement).ActualWidth + 10
+                        TranslateX = fromElement.ActualWidth + 10
                     };
                 }
 
@@ -53,8 +53,8 @@ using System.Windows;
 
                 // Each element ends at minus its own width. For two 480-wide elements, the source
                 // moves from 0 to -480 and a new target moves from 490 to -480.
-                DoubleAnimation fromXAnimation = new DoubleAnimation { To = -((FrameworkElement)fromElement).ActualWidth, EasingFunction = ease, Duration = time };
-                DoubleAnimation toXAnimation = new DoubleAnimation { To = -((FrameworkElement)toElement).ActualWidth, EasingFunction = ease, Duration = time };
+                DoubleAnimation fromXAnimation = new DoubleAnimation { To = -fromElement.ActualWidth, EasingFunction = ease, Duration = time };
+                DoubleAnimation toXAnimation = new DoubleAnimation { To = -toElement.ActualWidth, EasingFunction = ease, Duration = time };
                 fromXAnimation.BeginAnimation(fromTransform, CompositeTransform.TranslateXProperty, null);
                 toXAnimation.BeginAnimation(toTransform, CompositeTransform.TranslateXProperty, cbCompleted);
             }
