@@ -119,8 +119,7 @@ namespace CyreZo.Controls
         }
         private void Content_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
         {
-            Point point = e.TotalManipulation.Translation;
-            if (Math.Abs(point.X) < 10)
+            if (Math.Abs(e.TotalManipulation.Translation.X) < 10)
             {
                 if (Math.Abs(e.TotalManipulation.Translation.Y) < 10)
                 {
@@ -138,7 +137,7 @@ namespace CyreZo.Controls
                 {
                     if (_items[0] is UIElement)
                     {
-                        FrameworkElement clickElem = e.OriginalSource as FrameworkElement;
+                        FrameworkElement clickElem = srcElem;
                         while (TreeHelpers.GetVisualParent(clickElem) != null)
 
                         { clickElem = TreeHelpers.GetVisualParent(clickElem);
@@ -156,7 +155,7 @@ namespace CyreZo.Controls
 
 
                     {
-                        SelectedIndex = _items.IndexOf((e.OriginalSource as FrameworkElement).DataContext);
+                        SelectedIndex = _items.IndexOf(srcElem.DataContext);
                     }
                 }
             }
