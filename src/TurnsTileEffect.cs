@@ -31,15 +31,15 @@ namespace CyreZo
             p.RotationY = fromAngle;
 
             // page rotation
-            var storyboard = new DoubleAnimation
+            var rotation = new DoubleAnimation
             {
                 From = fromAngle,
                 To = toAngle,
                 EasingFunction = easing
             };
             var duration = TimeSpan.FromMilliseconds(msDuration);
-            storyboard.Duration = duration;
-            storyboard.BeginTime = duration.Multiply(GetBeginTimeFactor(0, msDelay));
+            rotation.Duration = duration;
+            rotation.BeginTime = duration.Multiply(GetBeginTimeFactor(0, msDelay));
 
             // page opacity
             var fade = 1.0;
@@ -54,20 +54,20 @@ namespace CyreZo
                 EasingFunction = easing
             };
             opacity.Duration = duration.Multiply(.6);
-            opacity.BeginTime = storyboard.BeginTime + duration - opacity.Duration.TimeSpan;
+            opacity.BeginTime = rotation.BeginTime + duration - opacity.Duration.TimeSpan;
 
             // start animation.
-            storyboard.BeginAnimation(p, PlaneProjection.RotationYProperty); // rotation Y
+            rotation.BeginAnimation(p, PlaneProjection.RotationYProperty); // rotation Y
             opacity.BeginAnimation(element, UIElement.OpacityProperty, cbCompleted); // opacity
         }
 
         public static void AnimateItems(UIElement[] list, double fromAngle, double toAngle, EventHandler cbCompleted = null)
         {
             var index = 1;
-            foreach (var x in list)
+            foreach (var item in list)
             {
-                if (x != null)
-                    AnimateItem(element: x, fromAngle: fromAngle, toAngle: toAngle, cbCompleted: (index == list.Length) ? cbCompleted : null, msDelay: (200 * index), msDuration: 500);
+                if (item != null)
+                    AnimateItem(element: item, fromAngle: fromAngle, toAngle: toAngle, cbCompleted: (index == list.Length) ? cbCompleted : null, msDelay: (200 * index), msDuration: 500);
                 index++;
             }
         }
@@ -76,9 +76,9 @@ namespace CyreZo
         {
             for (int i = 1; i <= list.Length; i++)
             {
-                var y = list[list.Length - i];
-                if (y != null)
-                    AnimateItem(element: y, fromAngle: fromAngle, toAngle: toAngle, cbCompleted: (i == list.Length) ? cbCompleted : null, msDelay: (120 * i), msDuration: 500);
+                var item = list[list.Length - i];
+                if (item != null)
+                    AnimateItem(element: item, fromAngle: fromAngle, toAngle: toAngle, cbCompleted: (i == list.Length) ? cbCompleted : null, msDelay: (120 * i), msDuration: 500);
             }
         }
 
