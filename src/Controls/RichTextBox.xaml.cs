@@ -22,14 +22,14 @@ namespace CyreZo.Controls
             if (string.IsNullOrEmpty(Color))
                 return;
 
-            foreach (var blockx in Box.Blocks)
+            foreach (var block in Box.Blocks)
             {
-                var paragraph = blockx as Paragraph;
+                var paragraph = block as Paragraph;
                 if (paragraph != null)
                 {
-                    foreach (var inlinex in paragraph.Inlines)
+                    foreach (var inline in paragraph.Inlines)
                     {
-                        var hyper = inlinex as Hyperlink;
+                        var hyper = inline as Hyperlink;
                         if (hyper != null)
                             hyper.Foreground = new SolidColorBrush(Utils.ArgbToColor(Color, true));
                     }

@@ -465,14 +465,14 @@ namespace CyreZo.Controls
 
         protected void _UpdateItemVisibility(FrameworkElement Item)
         {
-            bool browserView = Extensions.TestVisibility(Item, ScrollerRoot, Orientation.Vertical, true);
+            bool isInView = Extensions.TestVisibility(Item, ScrollerRoot, Orientation.Vertical, true);
             var children = Extensions.GetVisualDescendents(Item);
             foreach (object child in children)
             {
                 IScrollableItem scrollableItem = child as IScrollableItem;
                 if (scrollableItem != null)
                 {
-                    scrollableItem.IsVisible = browserView;
+                    scrollableItem.IsVisible = isInView;
                 }
             }
         }

@@ -138,9 +138,9 @@ namespace CyreZo.Controls
         {
             if (_isVisible == true && string.IsNullOrEmpty(_imageUrl) == false && _image.Source == null)
             {
-                using (var i = new ImageLoader())
+                using (var loader = new ImageLoader())
                 {
-                    i.DownloadImage(_image, _imageUrl, 0, 0, (s, e) =>
+                    loader.DownloadImage(_image, _imageUrl, 0, 0, (s, e) =>
                     {
                         // now set content (after done loading)
                         this.Content = _image;
