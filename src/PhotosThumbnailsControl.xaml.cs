@@ -165,16 +165,16 @@ namespace CyreZo
 
         int count = 0;
         Pair pair = new Pair();
-        foreach (var img in _itemsSource)
+        foreach (var url in _itemsSource)
         {
             if (count % 2 == 0)
             {
-                pair.PhotoLeft = img;
+                pair.PhotoLeft = url;
                 Photos.Add(pair);
             }
             else
             {
-                pair.PhotoRight = img;
+                pair.PhotoRight = url;
 
                 pair = new Pair();
             }
