@@ -165,16 +165,16 @@ namespace CyreZo
 
         int count = 0;
         Pair pair = new Pair();
-        foreach (var img in _itemsSource)
+        foreach (var url in _itemsSource)
         {
             if (count % 2 == 0)
             {
-                pair.PhotoLeft = img;
+                pair.PhotoLeft = url;
                 Photos.Add(pair);
             }
             else
             {
-                pair.PhotoRight = img;
+                pair.PhotoRight = url;
 
                 pair = new Pair();
             }
@@ -213,7 +213,7 @@ namespace CyreZo
         if (SelectionChanged != null)
         {
             SelectionChangedEventArgs args = new SelectionChangedEventArgs(
-                new List<int>() as IList, new List<int>() { _selectedIndex } as IList);
+                new List<int>(), new List<int>() { _selectedIndex });
             
             SelectionChanged(this, args);
         }

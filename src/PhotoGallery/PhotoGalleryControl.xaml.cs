@@ -43,7 +43,7 @@ namespace CyreZo.PhotoGallery
             galleryProjection = Gallery.Projection as PlaneProjection;
         }
 
-        private void loadImage(string imageUrl)
+        private void createImage(string imageUrl)
         {
             Image img = new Image();
             img.Stretch = Stretch.Uniform;
@@ -121,7 +121,6 @@ namespace CyreZo.PhotoGallery
 
             _images = new Collection<Image>();
             _imagesBackgrounds = new Collection<TextBlock>();
-            double offset = 0;
             foreach (string item in _itemsSource)
             {
                 if (!String.IsNullOrEmpty(item))
@@ -134,8 +133,7 @@ namespace CyreZo.PhotoGallery
                     textBlock.Visibility = Visibility.Collapsed;
                     _imagesBackgrounds.Add(textBlock);
                     Gallery.Children.Add(textBlock);
-                    loadImage(item);
-                    offset += ActualWidth;
+                    createImage(item);
                 }
             }
             _curIndex = 0;
@@ -145,7 +143,7 @@ namespace CyreZo.PhotoGallery
 
         private void showCurrentImages()
         {
-            int countRemove = 1 + 1;
+            int countRemove = 2;
             if (_curIndex > countRemove - 1)
             {
                 removeImageFromGallery(_curIndex - countRemove);
@@ -165,7 +163,7 @@ namespace CyreZo.PhotoGallery
         private void scrollToCurrentImage(int step)
         {
             _curOffset = -step * ActualWidth;
-            DoubleAnimation DoubleAnimation1 = new DoubleAnimation()
+            DoubleAnimation animation = new DoubleAnimation()
             {
                 EasingFunction = new QuadraticEase() { EasingMode = EasingMode.EaseInOut },
                 Duration = TimeSpan.FromMilliseconds(400),
@@ -173,13 +171,13 @@ namespace CyreZo.PhotoGallery
                 To = _curOffset
             };
 
-            Storyboard sb1 = new Storyboard();
-            Storyboard.SetTarget(DoubleAnimation1, galleryProjection);
-            Storyboard.SetTargetProperty(DoubleAnimation1,
+            Storyboard sb = new Storyboard();
+            Storyboard.SetTarget(animation, galleryProjection);
+            Storyboard.SetTargetProperty(animation,
                 new PropertyPath(PlaneProjection.LocalOffsetXProperty));
-            sb1.Children.Add(DoubleAnimation1);
-            sb1.Begin();
-            sb1.Completed += new EventHandler(sb_Completed);
+            sb.Children.Add(animation);
+            sb.Begin();
+            sb.Completed += new EventHandler(sb_Completed);
         }
 
         void sb_Completed(object sender, EventArgs e)
@@ -276,11 +274,11 @@ namespace CyreZo.PhotoGallery
                 return;
 
             FrameworkElement parent = Gallery.Parent as FrameworkElement;
-            if (Gallery.Width == 3 * parent.ActualWidth && this.ActualHeight == _lastHeight)
+            if (Gallery.Width == MAX_PHOTOS_TO_DISPLAY * parent.ActualWidth && this.ActualHeight == _lastHeight)
                 return;
 
             _lastHeight = this.ActualHeight;
-            Gallery.Width = 3 * parent.ActualWidth;
+            Gallery.Width = MAX_PHOTOS_TO_DISPLAY * parent.ActualWidth;
  
             scrollToCurrentImage(0);
         }
