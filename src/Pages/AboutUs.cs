@@ -72,7 +72,7 @@ namespace CyreZo.Pages
 				int extend_count = 0;
 				for (int i = 0; i < buttons.Length; i++)
 				{
-					object[] button = (object[])buttons[i];
+					object[] button = buttons[i];
 					bool extend = _CreateButton(buttonsContainer, LinkButtons, (string)button[0], (string)button[1], (string)button[2], button.Length == 4 ? (MVCommand)button[3] : null);
 					if (extend == true)
 					{

@@ -56,13 +56,13 @@ namespace CyreZo.Pages
 			int animDuration = 400;
 
 			QuadraticEase easing = new QuadraticEase() { EasingMode = EasingMode.EaseIn };
-            EventHandler animationCompleted = new EventHandler((EventHandler)((s, e) =>
+            EventHandler animationCompleted = new EventHandler((s, e) =>
 			{
 				easing = new QuadraticEase() { EasingMode = EasingMode.EaseOut };
 
 				TurnsTileEffect.AnimateItem(toPage, -180, 0, cbCompleted, 0, animDuration, easing);
 				_mainPage.ShowProgress(false, null, true);
-			}));
+			});
 
 			TurnsTileEffect.AnimateItem(fromPage, 0, 180, animationCompleted, animDuration, animDuration, easing);
 		}
@@ -72,12 +72,12 @@ namespace CyreZo.Pages
 			int animDuration = 400;
 
 			QuadraticEase easing = new QuadraticEase() { EasingMode = EasingMode.EaseIn };
-            EventHandler animationCompleted = new EventHandler((EventHandler)((s, e) =>
+            EventHandler animationCompleted = new EventHandler((s, e) =>
 			{
 				easing = new QuadraticEase() { EasingMode = EasingMode.EaseOut };
 
 				TurnsTileEffect.AnimateItem(toPage, 180, 0, cbCompleted, 0, animDuration, easing);
-			}));
+			});
 
 			TurnsTileEffect.AnimateItem(fromPage, 0, -180, animationCompleted, animDuration, animDuration, easing);
 		}

@@ -61,7 +61,7 @@ namespace CyreZo.Pages
             VideoItem videoItem;
 
             if (feedItem as VideoItem != null) {
-                videoItem = (VideoItem)(object)feedItem;
+                videoItem = (VideoItem)feedItem;
                 if (videoItem.ItemLargeImage != null && videoItem.ItemLargeImage != "")
                     urlStr = videoItem.ItemLargeImage;
             }
@@ -565,7 +565,7 @@ namespace CyreZo.Pages
             var tabItem = sender as ContentControl;
             int tabIndex = 0;
             if (tabItem != null) {
-                tabIndex = (((FrameworkElement)tabItem.Parent) as ItemsControl).Items.IndexOf(tabItem);
+                tabIndex = (tabItem.Parent as ItemsControl).Items.IndexOf(tabItem);
             }
 
             showTabData(tabIndex);

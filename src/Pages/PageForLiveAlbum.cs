@@ -104,7 +104,7 @@ namespace CyreZo.Pages
             try
             {
                 int albumIndex = System.Convert.ToInt32(data["albumIndex"]);
-                LiveAlbumModel album = _albums[albumIndex] as LiveAlbumModel;
+                LiveAlbumModel album = _albums[albumIndex];
                 int totalPhotos = System.Convert.ToInt32(data["photosCount"]);
                 album.PhotosCount = totalPhotos;
             }
@@ -118,7 +118,7 @@ namespace CyreZo.Pages
             try
             {
                 int albumIndex = System.Convert.ToInt32(data["albumIndex"]);
-                LiveAlbumModel album = _albums[albumIndex] as LiveAlbumModel;
+                LiveAlbumModel album = _albums[albumIndex];
                 album.AlbumName = (string)data["name"];
                 album.AlbumDescription = (string)data["descr"];
             }
@@ -133,7 +133,7 @@ namespace CyreZo.Pages
             try
             {
                 int albumIndex = System.Convert.ToInt32(data["albumIndex"]);
-                LiveAlbumModel album = (LiveAlbumModel)_albums[albumIndex];
+                LiveAlbumModel album = _albums[albumIndex];
 
                 object[] feedItems = (object[])data["items"];
                 int width = 480;
@@ -171,7 +171,7 @@ namespace CyreZo.Pages
             try
             {
                 int albumIndex = System.Convert.ToInt32(data["albumIndex"]);
-                LiveAlbumModel album = (LiveAlbumModel)_albums[albumIndex];
+                LiveAlbumModel album = _albums[albumIndex];
 
                 object[] feedItems = (object[])data["items"];
                 Collection<string> urlImages = new Collection<string>();
@@ -222,7 +222,7 @@ namespace CyreZo.Pages
         void _LoadPivotItemContent(int index)
         {
             PivotItem pitem = _pivot.Items[index] as PivotItem;
-            pitem.Content = (LiveAlbumModel)(_albums[index]);
+            pitem.Content = _albums[index];
 
             _BindShowMore(pitem);
             _BindList(pitem);
@@ -301,7 +301,7 @@ namespace CyreZo.Pages
 
         void Item_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            LiveAlbumModel album = (LiveAlbumModel)(_albums[_selectedTab]);
+            LiveAlbumModel album = _albums[_selectedTab];
 
             PagesNavigator.PageReadyForAnimationHandler gotoPage = delegate(System.Windows.FrameworkElement fromPage, System.Windows.FrameworkElement toPage, EventHandler cbAnimationCompleted)
             {
@@ -352,7 +352,7 @@ namespace CyreZo.Pages
         {
             try
             {
-                LiveAlbumModel album = (LiveAlbumModel)(_albums[_selectedTab]);
+                LiveAlbumModel album = _albums[_selectedTab];
                 LiveAlbumItemModel selItem = album.AlbumItems[index];
 
                 _imageName.Text = selItem.UserComment;

@@ -290,7 +290,7 @@ namespace CyreZo.Pages
 
         void FollowButton_Click(object sender, RoutedEventArgs e)
         {
-            string targetUrl = ((FrameworkElement)(sender as Button)).Tag as string;
+            string targetUrl = (sender as Button).Tag as string;
             _mainPage.ShowURL(targetUrl);
         }
 
