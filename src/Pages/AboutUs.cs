@@ -19,15 +19,15 @@ namespace CyreZo.Pages
 		{
 		}
 
-		private bool _CreateButton(Panel buttonsContainer, IDictionary<string, object> data, string buttonKey, string buttonImage, string borderColor = "#FFB1B1B1", MVCommand reh = null)
+		private bool _CreateButton(Panel buttonsContainer, IDictionary<string, object> data, string buttonKey, string buttonImage, string borderColor = "#FFB1B1B1", MVCommand buttonCommand = null)
 		{
 			bool res = false;
 			if (data.ContainsKey(buttonKey) == true)
 			{
 				string buttonURL = data[buttonKey] as string;
-				if (reh == null)
+				if (buttonCommand == null)
 				{
-					reh = new MVCommand(delegate(object param)
+					buttonCommand = new MVCommand(delegate(object param)
 					{
 						if (param != null)
 						{
@@ -35,7 +35,7 @@ namespace CyreZo.Pages
 						}
 					});
 				}
-				AboutUsButtonModel bModel = new AboutUsButtonModel(buttonImage, buttonKey, borderColor, reh, buttonURL);
+				AboutUsButtonModel bModel = new AboutUsButtonModel(buttonImage, buttonKey, borderColor, buttonCommand, buttonURL);
 				ContentControl cc = new ContentControl();
 				cc.ContentTemplate = _mainPage.Resources["AboutUsButtonTemplate"] as DataTemplate;
 				cc.DataContext = bModel;
@@ -69,16 +69,16 @@ namespace CyreZo.Pages
 					new object[] {"webSite", "/CyreZo;component/Images/AboutWeb.png", "#FFFFFFFF"},
 					new object[] { "info", "/CyreZo;component/Images/AboutInfo.png", "#FFFFFFFF", InfoCommand }
 				};
-				int extend_count = 0;
+				int addedCount = 0;
 				for (int i = 0; i < buttons.Length; i++)
 				{
 					object[] button = buttons[i];
-					bool extend = _CreateButton(buttonsContainer, LinkButtons, (string)button[0], (string)button[1], (string)button[2], button.Length == 4 ? (MVCommand)button[3] : null);
-					if (extend == true)
+					bool added = _CreateButton(buttonsContainer, LinkButtons, (string)button[0], (string)button[1], (string)button[2], button.Length == 4 ? (MVCommand)button[3] : null);
+					if (added == true)
 					{
-						extend_count++;
+						addedCount++;
 					}
-					if (extend_count > 4)
+					if (addedCount > 4)
 					{
 						buttonsContainer = content.FindName("ButtonsContainer1") as Panel;
 					}

@@ -400,26 +400,26 @@ namespace CyreZo.Pages
 
         protected virtual void RenderFeeds(string feedsData, bool saveData = true)
         {
-            IDictionary<string, object> feedsData2 = MainPage.jSer.DeserializeObject(feedsData) as IDictionary<string, object>;
+            IDictionary<string, object> feedsDict = MainPage.jSer.DeserializeObject(feedsData) as IDictionary<string, object>;
             int tabIndex = 0;
 
             if (_tabsArray != null && _tabsArray.Length > 0)
             {
-                if (feedsData2.ContainsKey("tabIndex"))
-                    tabIndex = Convert.ToInt32(feedsData2["tabIndex"]);
+                if (feedsDict.ContainsKey("tabIndex"))
+                    tabIndex = Convert.ToInt32(feedsDict["tabIndex"]);
 
                 if (_pivot != null && _pivot.Items.Count > 0 && _hasFocus)
                 {
                     PivotItem tabItem = _pivot.Items[tabIndex] as PivotItem;
-                    tabItem.Content = _CreateItemsContent(feedsData2);
+                    tabItem.Content = _CreateItemsContent(feedsDict);
                 }
             }
             else {
                 if (_hasFocus)
                 {
-                    _contentPanorama = _pageItem.PanoramaItem.Content = _CreateItemsContent(feedsData2, MAX_ITEM_IN_PANORAMA);
+                    _contentPanorama = _pageItem.PanoramaItem.Content = _CreateItemsContent(feedsDict, MAX_ITEM_IN_PANORAMA);
                     var pageStr = _pageItem.PageType.Substring(0, 1).ToUpper() + _pageItem.PageType.Substring(1);
-                    pageStr = Utils.GetStringFromData(feedsData2, "name", pageStr);
+                    pageStr = Utils.GetStringFromData(feedsDict, "name", pageStr);
                     _tabsArray = new List<String>() { pageStr }.ToArray();
                     (_pageItem.PanoramaItem.Content as FrameworkElement).Loaded += new RoutedEventHandler(PanoramaItem_Content_Loaded);
                 }
@@ -429,7 +429,7 @@ namespace CyreZo.Pages
             if (saveData)
                 _SaveTabFeedsData(tabIndex, feedsData);
 
-            feedsData2 = null;
+            feedsDict = null;
 
 
             _ShowProgress(false);
@@ -813,10 +813,10 @@ namespace CyreZo.Pages
             int animDuration = 400;
             QuadraticEase easing = new QuadraticEase() { EasingMode = EasingMode.EaseIn };
 
-            EventHandler cbCompleted2 = delegate(object s, EventArgs e)
+            EventHandler cbFromPageTurned = delegate(object s, EventArgs e)
             {
                 easing = new QuadraticEase() { EasingMode = EasingMode.EaseOut };
-                EventHandler cbCompleted3 = (sr, er) =>
+                EventHandler cbToPageTurned = (sr, er) =>
                 {
                     ((PlaneProjection)toPage.Projection).RotationY = 0;
                     if (toPage.Name == "panorama")
@@ -836,7 +836,7 @@ namespace CyreZo.Pages
 
                 };
 
-                TurnsTileEffect.AnimateItem(toPage, 180, 0, cbCompleted3, 0, animDuration, easing);
+                TurnsTileEffect.AnimateItem(toPage, 180, 0, cbToPageTurned, 0, animDuration, easing);
                 if (fromPage.Name == _GetDetailsPageName()) {
                     Button readMoreButton = (Button)fromPage.FindName("ReadMoreButton");
                     if (readMoreButton != null)
@@ -844,7 +844,7 @@ namespace CyreZo.Pages
                 }
             };
 
-            TurnsTileEffect.AnimateItem(fromPage, 0, -180, cbCompleted2, 0, animDuration, easing);
+            TurnsTileEffect.AnimateItem(fromPage, 0, -180, cbFromPageTurned, 0, animDuration, easing);
         }
     }
 }

@@ -93,10 +93,10 @@ namespace CyreZo.Pages
             _tabsArray = tabs;
             
             System.Windows.DataTemplate template = _mainPage.Resources["HomeScreenTemplate"] as System.Windows.DataTemplate;
-            ScrollItemContentViewer blc = template.LoadContent() as ScrollItemContentViewer;
-            _pageItem.PanoramaItem.Content = _contentPanorama = blc;
-            blc.ItemsSource = _albums;
-            blc.SelectionChanged += new SelectionChangedEventHandler(Album_SelectionChanged);
+            ScrollItemContentViewer albumsList = template.LoadContent() as ScrollItemContentViewer;
+            _pageItem.PanoramaItem.Content = _contentPanorama = albumsList;
+            albumsList.ItemsSource = _albums;
+            albumsList.SelectionChanged += new SelectionChangedEventHandler(Album_SelectionChanged);
         }
 
         void _UpdatePhotosCount(System.Collections.Generic.IDictionary<string, object> data)
@@ -396,11 +396,11 @@ namespace CyreZo.Pages
         {
             _mainPage.ApplicationBar.Buttons.Clear();
 
-            ApplicationBarIconButton button1 = new ApplicationBarIconButton();
-            button1.Text = "Take picture";
-            button1.IconUri = new Uri("Images/Camera.png", UriKind.Relative);
-            button1.Click += new EventHandler(btnTakePic_Click);
-            _mainPage.ApplicationBar.Buttons.Add(button1);
+            ApplicationBarIconButton takePictureButton = new ApplicationBarIconButton();
+            takePictureButton.Text = "Take picture";
+            takePictureButton.IconUri = new Uri("Images/Camera.png", UriKind.Relative);
+            takePictureButton.Click += new EventHandler(btnTakePic_Click);
+            _mainPage.ApplicationBar.Buttons.Add(takePictureButton);
 
             _mainPage.ApplicationBar.IsVisible = true;
         }
