@@ -274,13 +274,11 @@ namespace CyreZo.Pages
 			}
 			if (lbi.DataContext == null)
 			{
-				int ind = (int)lbi.Tag;
-				showTabData(ind);
+				showTabData((int)lbi.Tag);
 			}
 			else
 			{				
-			    int Ind = (int)lbi.Tag;
-				selectFeedItemInListBox(lbi.DataContext as FeedItem, Ind);
+				selectFeedItemInListBox(lbi.DataContext as FeedItem, (int)lbi.Tag);
 			}
 		}
 
