@@ -134,7 +134,7 @@ namespace CyreZo.Pages
                 return null;
 
             bool bAddMoreItem = false;
-            if (count <= feedsArray.Length - 2)
+            if (count <= feedsArray.Length - MAX_ITEM_IN_PANORAMA_TRESHOLD)
                 bAddMoreItem = true;
             else
                 count = feedsArray.Length + 1;
@@ -532,9 +532,9 @@ namespace CyreZo.Pages
                     return true;
                 });
 
-            if (content != null && content.ScrollerItems.Children.Count > 4)
+            if (content != null && content.ScrollerItems.Children.Count > MAX_ITEM_IN_PANORAMA)
             {
-                var moreItemPanoramaItem = content.ScrollerItems.Children[4] as ListBoxItem;
+                var moreItemPanoramaItem = content.ScrollerItems.Children[MAX_ITEM_IN_PANORAMA] as ListBoxItem;
                 if (moreItemPanoramaItem != null)
                 {
                     var moreItem = moreItemPanoramaItem.Content as FeedItem;
