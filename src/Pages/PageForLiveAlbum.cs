@@ -93,10 +93,10 @@ namespace CyreZo.Pages
             _tabsArray = tabs;
             
             System.Windows.DataTemplate template = _mainPage.Resources["HomeScreenTemplate"] as System.Windows.DataTemplate;
-            ScrollItemContentViewer blc = template.LoadContent() as ScrollItemContentViewer;
-            _pageItem.PanoramaItem.Content = _contentPanorama = blc;
-            blc.ItemsSource = _albums;
-            blc.SelectionChanged += new SelectionChangedEventHandler(Album_SelectionChanged);
+            ScrollItemContentViewer albumsList = template.LoadContent() as ScrollItemContentViewer;
+            _pageItem.PanoramaItem.Content = _contentPanorama = albumsList;
+            albumsList.ItemsSource = _albums;
+            albumsList.SelectionChanged += new SelectionChangedEventHandler(Album_SelectionChanged);
         }
 
         void _UpdatePhotosCount(System.Collections.Generic.IDictionary<string, object> data)
@@ -104,7 +104,7 @@ namespace CyreZo.Pages
             try
             {
                 int albumIndex = System.Convert.ToInt32(data["albumIndex"]);
-                LiveAlbumModel album = _albums[albumIndex] as LiveAlbumModel;
+                LiveAlbumModel album = _albums[albumIndex];
                 int totalPhotos = System.Convert.ToInt32(data["photosCount"]);
                 album.PhotosCount = totalPhotos;
             }
@@ -118,7 +118,7 @@ namespace CyreZo.Pages
             try
             {
                 int albumIndex = System.Convert.ToInt32(data["albumIndex"]);
-                LiveAlbumModel album = _albums[albumIndex] as LiveAlbumModel;
+                LiveAlbumModel album = _albums[albumIndex];
                 album.AlbumName = (string)data["name"];
                 album.AlbumDescription = (string)data["descr"];
             }
@@ -133,7 +133,7 @@ namespace CyreZo.Pages
             try
             {
                 int albumIndex = System.Convert.ToInt32(data["albumIndex"]);
-                LiveAlbumModel album = (LiveAlbumModel)_albums[albumIndex];
+                LiveAlbumModel album = _albums[albumIndex];
 
                 object[] feedItems = (object[])data["items"];
                 int width = 480;
@@ -171,7 +171,7 @@ namespace CyreZo.Pages
             try
             {
                 int albumIndex = System.Convert.ToInt32(data["albumIndex"]);
-                LiveAlbumModel album = (LiveAlbumModel)_albums[albumIndex];
+                LiveAlbumModel album = _albums[albumIndex];
 
                 object[] feedItems = (object[])data["items"];
                 Collection<string> urlImages = new Collection<string>();
@@ -222,7 +222,7 @@ namespace CyreZo.Pages
         void _LoadPivotItemContent(int index)
         {
             PivotItem pitem = _pivot.Items[index] as PivotItem;
-            pitem.Content = (LiveAlbumModel)(_albums[index]);
+            pitem.Content = _albums[index];
 
             _BindShowMore(pitem);
             _BindList(pitem);
@@ -301,7 +301,7 @@ namespace CyreZo.Pages
 
         void Item_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            LiveAlbumModel album = (LiveAlbumModel)(_albums[_selectedTab]);
+            LiveAlbumModel album = _albums[_selectedTab];
 
             PagesNavigator.PageReadyForAnimationHandler gotoPage = delegate(System.Windows.FrameworkElement fromPage, System.Windows.FrameworkElement toPage, EventHandler cbAnimationCompleted)
             {
@@ -352,7 +352,7 @@ namespace CyreZo.Pages
         {
             try
             {
-                LiveAlbumModel album = (LiveAlbumModel)(_albums[_selectedTab]);
+                LiveAlbumModel album = _albums[_selectedTab];
                 LiveAlbumItemModel selItem = album.AlbumItems[index];
 
                 _imageName.Text = selItem.UserComment;
@@ -396,11 +396,11 @@ namespace CyreZo.Pages
         {
             _mainPage.ApplicationBar.Buttons.Clear();
 
-            ApplicationBarIconButton button1 = new ApplicationBarIconButton();
-            button1.Text = "Take picture";
-            button1.IconUri = new Uri("Images/Camera.png", UriKind.Relative);
-            button1.Click += new EventHandler(btnTakePic_Click);
-            _mainPage.ApplicationBar.Buttons.Add(button1);
+            ApplicationBarIconButton takePictureButton = new ApplicationBarIconButton();
+            takePictureButton.Text = "Take picture";
+            takePictureButton.IconUri = new Uri("Images/Camera.png", UriKind.Relative);
+            takePictureButton.Click += new EventHandler(btnTakePic_Click);
+            _mainPage.ApplicationBar.Buttons.Add(takePictureButton);
 
             _mainPage.ApplicationBar.IsVisible = true;
         }
