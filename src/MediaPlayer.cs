@@ -99,15 +99,15 @@ namespace CyreZo
 			_showTime.MouseLeftButtonUp += new MouseButtonEventHandler(showTime_MouseLeftButtonUp);
 
 			this._seekbarTimer = new DispatcherTimer();
-            this._seekbarTimer.Interval = TimeSpan.FromMilliseconds((double)1000);
+            this._seekbarTimer.Interval = TimeSpan.FromMilliseconds(SEEK_BAR_INTERVAL_MILISECONDS);
             this._seekbarTimer.Tick += new EventHandler(this._UpdateSeekbar);
 
 			this._hideBarTimer = new DispatcherTimer();
-			this._hideBarTimer.Interval = TimeSpan.FromSeconds((double)3);
+			this._hideBarTimer.Interval = TimeSpan.FromSeconds(HIDE_BAR_TIMEOUT_SECONDS);
 			this._hideBarTimer.Tick += new EventHandler(this._HideMediaBar);
 
 			this._minimizeTimer = new DispatcherTimer();
-            this._minimizeTimer.Interval = TimeSpan.FromSeconds((double)5);
+            this._minimizeTimer.Interval = TimeSpan.FromSeconds(MINIMIZE_MEDIA_BAR_SECONDS);
             this._minimizeTimer.Tick += new EventHandler(this._MinimizeMediaBar);
 		}
 
@@ -485,7 +485,7 @@ namespace CyreZo
 			{
 				_manipulatingStart = ManipulationDirectionStart.Up;
 				if (_mediaPlayBar.Height + e.DeltaManipulation.Translation.Y > 0 &&
-					_mediaPlayBar.Height + e.DeltaManipulation.Translation.Y < 64)
+					_mediaPlayBar.Height + e.DeltaManipulation.Translation.Y < MEDIA_BAR_HEIGHT)
 				{
 					_mediaPlayBar.Height += e.DeltaManipulation.Translation.Y;
 				}
