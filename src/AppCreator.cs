@@ -428,12 +428,12 @@ namespace CyreZo
                     // The callback given to ImageLoader copies theImage.Source into a 0.6-opacity
                     // ImageBrush on the panorama, then clears theImage so only the brush holds the
                     // source.
-                    var dava = new EventHandler((s, e) =>
+                    var cbImageLoaded = new EventHandler((s, e) =>
                                                   {
                                                       _mainPage.panorama.Background = new ImageBrush() { ImageSource = theImage.Source, Opacity = 0.6 };
                                                       theImage.Source = null;
                                                   });
-                    using (var gg = new ImageLoader(theImage, _bgImage, 1000, 800, dava))
+                    using (var loader = new ImageLoader(theImage, _bgImage, 1000, 800, cbImageLoaded))
                     {
                     }
                 }
