@@ -90,8 +90,8 @@ namespace CyreZo
                     // first time loading this image
                     _queue[imageUrl] = new List<ImageLoader>();
                 }
-                List<ImageLoader> nameList = _queue[imageUrl] as List<ImageLoader>;
-                nameList.Add(loader);
+                List<ImageLoader> loaders = _queue[imageUrl] as List<ImageLoader>;
+                loaders.Add(loader);
                 return firstLoader;
             }
         }
@@ -100,13 +100,13 @@ namespace CyreZo
         {
             if (stream.Length > 0)
             {
-                List<ImageLoader> nameList = _queue[imageUrlOriginal] as List<ImageLoader>;
-                if (nameList.Count == 1)
+                List<ImageLoader> loaders = _queue[imageUrlOriginal] as List<ImageLoader>;
+                if (loaders.Count == 1)
                 {
                     var cachedBitmapImage = new BitmapImage();
                     stream.Seek(0, SeekOrigin.Begin);
                     cachedBitmapImage.SetSource(stream);
-                    var loader = nameList[0];
+                    var loader = loaders[0];
                     loader.Image.Source = cachedBitmapImage;
                     if (loader.cbImageLoaded != null)
                         loader.cbImageLoaded(loader, null);
@@ -117,7 +117,7 @@ namespace CyreZo
                     var buffer = new byte[stream.Length];
                     stream.Seek(0, SeekOrigin.Begin);
                     stream.Read(buffer, 0, (int)stream.Length);
-                    foreach (var loader in nameList)
+                    foreach (var loader in loaders)
                     {
                         var memoryStream = new MemoryStream();
                         memoryStream.Write(buffer, 0, buffer.Length);
