@@ -198,16 +198,16 @@ namespace CyreZo
                     {
                         lock (_queue)
                         {
-                            Stream stream2 = null;
+                            Stream compressedStream = null;
                             try
                             {
-                                stream2 = _CompressImage(stream);
+                                compressedStream = _CompressImage(stream);
                             }
                             catch
                             {
-                                stream2 = new MemoryStream();
+                                compressedStream = new MemoryStream();
                             }
-                            DequeueLoader(stream2, _imageUrlOriginal, _imageUrl);
+                            DequeueLoader(compressedStream, _imageUrlOriginal, _imageUrl);
                         }
                         response.Close();
                         stream = null;
