@@ -204,13 +204,13 @@ namespace CyreZo
                     return;
                 }
             }
-            BackgroundWorker loadWebResourcesCompleted = new BackgroundWorker();
-            loadWebResourcesCompleted.WorkerReportsProgress = true;
-            loadWebResourcesCompleted.WorkerSupportsCancellation = false;
-            loadWebResourcesCompleted.DoWork += new DoWorkEventHandler(LoadWebResources_DoWork);
-            loadWebResourcesCompleted.ProgressChanged += new ProgressChangedEventHandler(cbProgessChanged);
-            loadWebResourcesCompleted.RunWorkerCompleted += new RunWorkerCompletedEventHandler(cbWorkCompleted);
-            loadWebResourcesCompleted.RunWorkerAsync();
+            BackgroundWorker loadWebResourcesWorker = new BackgroundWorker();
+            loadWebResourcesWorker.WorkerReportsProgress = true;
+            loadWebResourcesWorker.WorkerSupportsCancellation = false;
+            loadWebResourcesWorker.DoWork += new DoWorkEventHandler(LoadWebResources_DoWork);
+            loadWebResourcesWorker.ProgressChanged += new ProgressChangedEventHandler(cbProgessChanged);
+            loadWebResourcesWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(cbWorkCompleted);
+            loadWebResourcesWorker.RunWorkerAsync();
         }
 
         public static bool FileExist(string fileName)
