@@ -318,10 +318,10 @@ namespace CyreZo
         void sendMessage(Microsoft.Phone.Controls.WebBrowser sender, string argsStr)
         {
             string fromPageId = ((PageItem)sender.Tag).PageId;
-            int h = argsStr.IndexOf(':');
-            string receiverId = "web_" + argsStr.Substring(0, h);
+            int separatorIndex = argsStr.IndexOf(':');
+            string receiverId = "web_" + argsStr.Substring(0, separatorIndex);
             WebBrowser receiver = LayoutRoot.FindVisualChild<WebBrowser>((w) => w.Name == receiverId);
-            string msg = argsStr.Substring(h + 1);
+            string msg = argsStr.Substring(separatorIndex + 1);
 
             if (receiver != null)
             {
@@ -334,18 +334,18 @@ namespace CyreZo
         {
             WebBrowser wb = sender as WebBrowser;
 
-            string out1 = e.Value;
+            string shortValue = e.Value;
             string pageId;
 
-            if (out1.Length > 100) out1 = e.Value.Substring(0, 50) + " ... " + e.Value.Substring(e.Value.Length - 50, 50) + "\r\n";
+            if (shortValue.Length > 100) shortValue = e.Value.Substring(0, 50) + " ... " + e.Value.Substring(e.Value.Length - 50, 50) + "\r\n";
             try
             {
                 string val = e.Value;
                 if (val.IndexOf(';') < 0)
                     val += ";";
-                int h = val.IndexOf(';');
-                string argsStr = val.Substring(h + 1);
-                val = val.Substring(0, h);
+                int separatorIndex = val.IndexOf(';');
+                string argsStr = val.Substring(separatorIndex + 1);
+                val = val.Substring(0, separatorIndex);
 
                 switch (val)
                 {
@@ -619,8 +619,8 @@ namespace CyreZo
                 bool can = page.PageController.ProcessCommand("share;");
                 if (can)
                 {
-                    string[] i = { "socialShare", serviceNumber, SocialInfoStr };
-                    RunBrowserCommand(i);
+                    string[] args = { "socialShare", serviceNumber, SocialInfoStr };
+                    RunBrowserCommand(args);
                 }
             }
             catch
