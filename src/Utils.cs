@@ -110,8 +110,8 @@ namespace CyreZo {
       // Convert the input string to a byte array and compute the hash. 
       byte[] data = System.Text.Encoding.UTF8.GetBytes(input);
 
-      System.Security.Cryptography.HMACSHA256 sha512Hash = new System.Security.Cryptography.HMACSHA256(System.Text.Encoding.UTF8.GetBytes("HMAC_KEY_PLACEHOLDER"));
-      byte[] hash = sha512Hash.ComputeHash(data);
+      System.Security.Cryptography.HMACSHA256 hmacSha256 = new System.Security.Cryptography.HMACSHA256(System.Text.Encoding.UTF8.GetBytes("HMAC_KEY_PLACEHOLDER"));
+      byte[] hash = hmacSha256.ComputeHash(data);
 
       // Create a new Stringbuilder to collect the bytes 
       // and create a string.
