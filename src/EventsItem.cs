@@ -41,10 +41,10 @@ namespace CyreZo
 						if (ItemLatitude != 0 && ItemLongitude != 0)
 						{
 							ItemGeo = true;
-							BitmapImage bi3 = new BitmapImage();
-							bi3.CreateOptions = BitmapCreateOptions.None;
-							bi3.UriSource = new Uri("/Images/Geo.png", UriKind.Relative);
-							ItemShowMapImage = bi3;
+							BitmapImage mapImage = new BitmapImage();
+							mapImage.CreateOptions = BitmapCreateOptions.None;
+							mapImage.UriSource = new Uri("/Images/Geo.png", UriKind.Relative);
+							ItemShowMapImage = mapImage;
 						}
 					}
 				}
