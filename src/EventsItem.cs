@@ -10,7 +10,7 @@ namespace CyreZo
 	public class EventsItem : FeedItem
 	{
 		public EventsItem(Dictionary<string, object> feed)
-			: base((IDictionary<string, object>)feed)
+			: base(feed)
 		{
 			ItemFormattedTime = Utils.GetStringFromData(feed, "formattedTime");
 			ItemFormattedDate = Utils.GetStringFromData(feed, "formattedDate");
