@@ -411,8 +411,7 @@ namespace CyreZo
                 pages.OfType<IDictionary<String, Object>>().Do(p => { createPage(p); });
 
                 _bgImage = String.Empty;
-                StreamResourceInfo info = null;
-                if (info == null && data.ContainsKey("background_image_url"))
+                if (data.ContainsKey("background_image_url"))
                 {
                     _bgImage = Utils.GenerateURL( data["background_image_url"] as String );
                     Uri bgUrl = new Uri(_bgImage, UriKind.RelativeOrAbsolute);

@@ -173,8 +173,7 @@ namespace CyreZo
             var ret = new MemoryStream();
             bitmapImage.SaveJpeg(ret, (int)_imageWidth, (int)_imageHeight, 0, 70);
             ResourcesManager.SaveImageFromStream(_imageUrlOriginal, ret);
-            stream = ret;
-            return stream;
+            return ret;
         }
         
         public EventHandler cbImageLoaded;
