@@ -98,9 +98,9 @@ namespace CyreZo
 
         private static void DequeueLoader(Stream stream, string imageUrlOriginal, string imageUrl)
         {
+            List<ImageLoader> loaders = _queue[imageUrlOriginal] as List<ImageLoader>;
             if (stream.Length > 0)
             {
-                List<ImageLoader> loaders = _queue[imageUrlOriginal] as List<ImageLoader>;
                 if (loaders.Count == 1)
                 {
                     var cachedBitmapImage = new BitmapImage();
@@ -134,7 +134,7 @@ namespace CyreZo
             else
             {
                 // Nothing to show: the waiting loaders still hear that the load ended
-                foreach (var loader in _queue[imageUrlOriginal] as List<ImageLoader>)
+                foreach (var loader in loaders)
                 {
                     if (loader.cbImageLoaded != null)
                         loader.cbImageLoaded(loader, null);
